@@ -1,0 +1,9 @@
+/// <summary>
+/// Holds an empty static method and nothing else.
+/// </summary>
+public class AOTDummy
+{
+    public static void Dummy()
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Plain holder for one frame of car control values.
+/// </summary>
+public class CarControlStub
+{
+	public float steerInput;
+	public int gearInput;
+	public float motorInput;
+	public float brakeInput;
+
+	public float brakeMax;
+	public float steerMax;
+}
