@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PaintProperties : ItemProperties
+{
+	public Material Mat;
+}
