@@ -10,7 +10,7 @@ namespace UnityEngine
 	{
 		string _name = "";
 		internal bool destroyed;
-		public string name { get { return _name; } set { _name = value; } }
+		public virtual string name { get { return _name; } set { _name = value; } }
 
 		public static implicit operator bool(Object o) { return !IsNull(o); }
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -105,7 +105,6 @@ namespace UnityEngine
 		public Component AddComponent(Type t)
 		{
 			Component c = (Component)Activator.CreateInstance(t, true);
-			c.name = name;
 			AddInternal(c);
 			foreach (RequireComponentAttribute r in t.GetCustomAttributes(typeof(RequireComponentAttribute), true))
 				if (GetComponent(r.type) == null) AddComponent(r.type);
@@ -120,6 +119,7 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+		public T[] GetComponents<T>() { return components.FindAll(c => c is T && !c.destroyed).ConvertAll(c => (T)(object)c).ToArray(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
@@ -145,6 +145,7 @@ namespace UnityEngine
 	{
 		internal GameObject go;
 		public GameObject gameObject { get { return go; } }
+		public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public Component GetComponent(Type t) { return go.GetComponent(t); }

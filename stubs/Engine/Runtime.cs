@@ -73,7 +73,22 @@ namespace UnityEngine
 			var list = new List<GameObject>(loaded);
 			loaded.Clear();
 			foreach (GameObject go in list)
-				if (!go.destroyed && go.transform.parent == null) Awaken(go);
+				if (!go.destroyed) Awaken(go.transform.root.gameObject);
+		}
+
+		/// <summary>
+		/// Takes a hierarchy out of the scenes: a prefab, never awoken, updated or found, only copied
+		/// by Instantiate. Build it between BeginLoad and EndLoad.
+		/// </summary>
+		public static GameObject MakePrefab(GameObject root)
+		{
+			loaded.Remove(root);
+			foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
+			{
+				objects.Remove(t.gameObject);
+				loaded.Remove(t.gameObject);
+			}
+			return root;
 		}
 
 		internal static void Created(GameObject root)
@@ -179,6 +194,14 @@ namespace UnityEngine
 				if (go.activeInHierarchy)
 					foreach (Component c in go.components.ToArray())
 						if (c is MonoBehaviour mb && mb.enabled) Send(mb, message, args);
+		}
+
+		/// <summary>Waits up to the given time for the web requests in flight to be answered.</summary>
+		public static void WaitForNetwork(int milliseconds)
+		{
+			var sw = System.Diagnostics.Stopwatch.StartNew();
+			while (Networking.UnityWebRequest.inFlight > 0 && sw.ElapsedMilliseconds < milliseconds)
+				System.Threading.Thread.Sleep(1);
 		}
 
 		public static void Frame()

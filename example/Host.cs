@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The host's part: starts the server stand-in, builds the scenes by name when the game loads them,
+/// runs the player loop and carries out the typed commands.
+/// </summary>
+public static class Host
+{
+	static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
+	{
+		{ "Intro", IntroScene.Build },
+		{ "LevelLoader", LevelLoaderScene.Build },
+	};
+
+	public static FesServer.GameServer Server;
+	public static bool Quit;
+
+	/// <summary>Starts once per process; the saved game and files go to a new folder unless one is given.</summary>
+	public static void Start(string dataFolder = null)
+	{
+		dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "fes-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataFolder);
+		PlayerPrefs.FilePath = Path.Combine(dataFolder, "playerprefs.json");
+		PlayerPrefs.Reload();
+		UnifiedIO.Directory.Root = Path.Combine(dataFolder, "files");
+		if (Server == null)
+		{
+			GameDataProperties data = Prefabs.GameData.GetComponent<GameDataProperties>();
+			Server = new FesServer.GameServer(new FesServer.Catalogue
+			{
+				ItemPrice = id => data.GetItem(id) == null ? -1 : data.GetItemPrice(id),
+				VehiclePrice = id => data.Vehicles.FirstOrDefault(v => v.ID == id)?.Price ?? -1,
+				Fire = nr => { FireObjectData f = data.GetFireObjectDataNum(nr); return (f.Category, f.MaxLod); },
+				StartVehicle = LocalPlayer.Instance().VehicleID,
+				AdValue = LocalPlayer.Instance().AdValue,
+				FuelPrice = LocalPlayer.Instance().FuelPrice,
+			});
+			Environment.SetEnvironmentVariable("FES_SERVER_URL", Server.Start(0));
+		}
+		SceneManager.Builder = name =>
+		{
+			Action build;
+			if (!scenes.TryGetValue(name, out build)) return false;
+			build();
+			return true;
+		};
+		Application.QuitHandler = () => { Quit = true; Console.WriteLine("Application.Quit"); };
+		SceneManager.LoadScene("Intro");
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n && !Quit; i++)
+		{
+			Runtime.WaitForNetwork(2000);
+			Runtime.Frame();
+		}
+	}
+
+	/// <summary>The active object at a path of names joined by '/'.</summary>
+	public static GameObject Find(string path)
+	{
+		GameObject go = Runtime.AllObjects().FirstOrDefault(o => o.activeInHierarchy && Runtime.Matches(o, "/" + path.Trim('/')));
+		if (go == null) throw new ArgumentException("no active object at " + path);
+		return go;
+	}
+
+	/// <summary>Carries out one typed command and returns what it printed.</summary>
+	public static string Run(string line)
+	{
+		string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (a.Length == 0) return "";
+		string output = "";
+		try
+		{
+			switch (a[0])
+			{
+				case "frames": Frames(int.Parse(a[1])); break;
+				case "tree": output = Tree(a.Length > 1 ? Find(a[1]).transform : null); break;
+				case "show": output = State(Find(a[1])); break;
+				case "press": Send(Find(a[1]), "OnClick"); break;
+				case "toggle": Find(a[1]).GetComponent<UIToggle>().value = true; break;
+				case "slide": Find(a[1]).GetComponent<UIProgressBar>().value = float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture); break;
+				case "hold": Send(Find(a[1]), "OnPress", a[2] == "on"); break;
+				case "key":
+					Input.KeysDown.Add((KeyCode)Enum.Parse(typeof(KeyCode), a[1]));
+					Frames(1);
+					break;
+				case "place":
+					float[] p = a.Skip(2).Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+					Find(a[1]).transform.position = new Vector3(p[0], p[1], p[2]);
+					break;
+				default: output = "unknown command " + a[0]; break;
+			}
+		}
+		catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is NullReferenceException)
+		{
+			output = "error: " + e.Message;
+		}
+		if (output.Length > 0) Console.WriteLine(output);
+		return output;
+	}
+
+	static void Send(GameObject go, string message, params object[] args)
+	{
+		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+			if (mb.isActiveAndEnabled) Runtime.Send(mb, message, args);
+	}
+
+	static string State(GameObject go)
+	{
+		UILabel l = go.GetComponent<UILabel>();
+		if (l != null) return l.text;
+		UIToggle t = go.GetComponent<UIToggle>();
+		if (t != null) return t.value ? "on" : "off";
+		UIProgressBar b = go.GetComponent<UIProgressBar>();
+		if (b != null) return b.value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
+		UIButton u = go.GetComponent<UIButton>();
+		if (u != null) return u.isEnabled ? "enabled" : "disabled";
+		return go.activeInHierarchy ? "active" : "inactive";
+	}
+
+	static string Tree(Transform root)
+	{
+		var sb = new StringBuilder();
+		IEnumerable<Transform> tops = root != null ? new[] { root } :
+			Runtime.AllObjects().Where(o => o.transform.parent == null && o.activeInHierarchy).Select(o => o.transform);
+		foreach (Transform t in tops) Tree(t, 0, sb);
+		return sb.ToString().TrimEnd();
+	}
+
+	static void Tree(Transform t, int depth, StringBuilder sb)
+	{
+		if (!t.gameObject.activeInHierarchy) return;
+		sb.Append(' ', depth * 2).Append(t.name);
+		bool widget = t.GetComponent<UILabel>() != null || t.GetComponent<UIToggle>() != null || t.GetComponent<UIProgressBar>() != null;
+		if (widget) sb.Append(": ").Append(State(t.gameObject));
+		sb.AppendLine();
+		foreach (Transform c in t) Tree(c, depth + 1, sb);
+	}
+}
