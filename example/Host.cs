@@ -16,6 +16,7 @@ public static class Host
 	{
 		{ "Intro", IntroScene.Build },
 		{ "LevelLoader", LevelLoaderScene.Build },
+		{ "Menu", MenuScene.Build },
 	};
 
 	public static FesServer.GameServer Server;
@@ -66,7 +67,8 @@ public static class Host
 	/// <summary>The active object at a path of names joined by '/'.</summary>
 	public static GameObject Find(string path)
 	{
-		GameObject go = Runtime.AllObjects().FirstOrDefault(o => o.activeInHierarchy && Runtime.Matches(o, "/" + path.Trim('/')));
+		var active = Runtime.AllObjects().Where(o => o.activeInHierarchy).ToList();
+		GameObject go = active.FirstOrDefault(o => Runtime.Matches(o, "/" + path.Trim('/'))) ?? active.FirstOrDefault(o => Runtime.Matches(o, path.Trim('/')));
 		if (go == null) throw new ArgumentException("no active object at " + path);
 		return go;
 	}

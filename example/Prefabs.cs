@@ -120,8 +120,14 @@ public static class Prefabs
 	static GameObject VehiclePrefab(int id, string name, int b)
 	{
 		GameObject go = B.Obj("Truck" + id);
-		VehicleInputManager vim = B.Add<VehicleInputManager>(go);
 		B.Add<Rigidbody>(go, r => r.mass = 8000f);
+		B.Add<Axles>(go);
+		FuelTank tank = B.Add<FuelTank>(go);
+		B.Add<Drivetrain>(go, d => d.fuelTanks = new[] { tank });
+		VehicleInputManager vim = B.Add<VehicleInputManager>(go);
+		vim.BodyMaterial = new Material();
+		vim.ExteriorObjects = new[] { B.Obj("Mirrors", go.transform) };
+		vim.InteriorObjects = new[] { B.Obj("Cabin", go.transform) };
 		Transform acc = B.Obj("Accessories", go.transform).transform;
 		var list = new List<AccessoryProperties>();
 		string[] names = { "杂物", "警灯", "排气管", "保险杠", "遮阳板" };

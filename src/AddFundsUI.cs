@@ -47,7 +47,7 @@ public class AddFundsUI : MonoBehaviour
     /// <summary>
     /// Resets _done so each showing accepts exactly one choice.
     /// </summary>
-    public void Show(int adValue, bool ads, SSTools.CallbackArg buyFundsCallback, SSTools.Callback buyAdsCallback, SSTools.Callback cancelCallback) {
+    public void Show(int adValue, bool ads, SSTools.CallbackArg buyFundsCallback, SSTools.Callback buyAdsCallback, SSTools.Callback cancelCallback = null) {
 		_done = false;
         _adValue = adValue;
 		_onBuyCallback = buyFundsCallback;

@@ -80,8 +80,8 @@ public class LocalPlayer
 	/// <summary>Ads show until the player has bought anything in the store.</summary>
 	public bool IsAds() { return _iaps.Count == 0; }
 
-	/// <summary>Shadows are on for modes 1 and 2 of the advanced options.</summary>
-	public bool IsShadows() { return ShadowMode != 0; }
+	/// <summary>Shadow mode 0 follows the quality, 1 forces them on, 2 off.</summary>
+	public bool IsShadows() { return ShadowMode == 1 || (ShadowMode == 0 && GameQuality == Quality.eHigh); }
 
 	public void AddPurchase(Product p) { _purchases.Add(p); }
 	public void RemovePurchase(Product p) { _purchases.Remove(p); }

@@ -183,6 +183,7 @@ public class OptionsSheet : MenuSheet {
 	public void AddFires()
 	{
         Dictionary<string, object> args = new Dictionary<string, object>();
+        args.Add("id", _local.ActiveProfile.ID);
         args.Add("vid", _local.VehicleID);
         args.Add("fires", 0);
         args.Add("funds", 5000);

@@ -55,12 +55,25 @@ namespace UnityEngine
 			return m;
 		}
 
+		/// <summary>Exceptions thrown by scripts: logged and kept, and the loop goes on, as the engine does.</summary>
+		public static readonly List<Exception> Exceptions = new List<Exception>();
+
 		public static object Send(Component c, string name, params object[] args)
 		{
 			MethodInfo m = FindMethod(c.GetType(), name);
 			if (m == null) return null;
 			object[] a = m.GetParameters().Length == args.Length ? args : null;
-			object r = m.Invoke(c, a);
+			object r;
+			try
+			{
+				r = m.Invoke(c, a);
+			}
+			catch (TargetInvocationException x)
+			{
+				Exceptions.Add(x.InnerException);
+				Debug.LogError(x.InnerException.ToString());
+				return null;
+			}
 			if (r is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
 			return r;
 		}

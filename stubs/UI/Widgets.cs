@@ -155,6 +155,16 @@ public class UICenterOnChild : MonoBehaviour
 	}
 }
 
+/// <summary>Centres the grid item that is clicked.</summary>
+public class UICenterOnClick : MonoBehaviour
+{
+	void OnClick()
+	{
+		UICenterOnChild center = NGUITools.FindInParents<UICenterOnChild>(gameObject);
+		if (center != null) center.CenterOn(transform);
+	}
+}
+
 public class UIEventListener : MonoBehaviour
 {
 	public delegate void BoolDelegate(GameObject go, bool state);

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Plain holder for one frame of car control values.
 /// </summary>
-public class CarControlStub
+public class CarController
 {
 	public float steerInput;
 	public int gearInput;
