@@ -19,6 +19,17 @@ public static class Host
 		{ "Menu", MenuScene.Build },
 	};
 
+	/// <summary>Every static of the game as it starts, read before any of its code has run.</summary>
+	static readonly List<KeyValuePair<System.Reflection.FieldInfo, object>> initialStatics = new List<KeyValuePair<System.Reflection.FieldInfo, object>>();
+
+	static Host()
+	{
+		foreach (Type t in typeof(LocalPlayer).Assembly.GetTypes())
+			if (!t.IsGenericTypeDefinition)
+				foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+					if (!f.IsLiteral && !f.IsInitOnly) initialStatics.Add(new KeyValuePair<System.Reflection.FieldInfo, object>(f, f.GetValue(null)));
+	}
+
 	public static FesServer.GameServer Server;
 	public static bool Quit;
 
@@ -53,6 +64,22 @@ public static class Host
 		};
 		Application.QuitHandler = () => { Quit = true; Console.WriteLine("Application.Quit"); };
 		SceneManager.LoadScene("Intro");
+	}
+
+	/// <summary>
+	/// Ends the game as the program ending would, and starts it again on the same saved data: the
+	/// engine's world, the timers, the ad services and every static of the game are renewed.
+	/// </summary>
+	public static void Restart(string dataFolder)
+	{
+		Runtime.Reset();
+		vp_Timer.CancelAll();
+		IronSourceEvents.onRewardedVideoAdRewardedEvent = null;
+		IronSourceEvents.onRewardedVideoAdClosedEvent = null;
+		UnityEngine.Advertisements.Advertisement.isShowing = false;
+		foreach (var s in initialStatics) s.Key.SetValue(null, s.Value);
+		Quit = false;
+		Start(dataFolder);
 	}
 
 	public static void Frames(int n)

@@ -256,6 +256,7 @@ public static class MenuScene
 		c.GearboxLbl = B.Label(p, "GearboxType");
 		c.StartEngine = new AudioClip();
 		c.Loadlevel = load;
+		B.Button(p, "Next", c, "OnNextButton", "出发");
 	}
 
 	static void Shop(ShopSheet s)

@@ -209,6 +209,19 @@ namespace UnityEngine
 						if (c is MonoBehaviour mb && mb.enabled) Send(mb, message, args);
 		}
 
+		/// <summary>Forgets every object, coroutine and pending destroy at once, as when the program ends.</summary>
+		public static void Reset()
+		{
+			foreach (GameObject go in objects) go.destroyed = true;
+			objects.Clear();
+			routines.Clear();
+			pendingDestroy.Clear();
+			loaded.Clear();
+			loading = 0;
+			Exceptions.Clear();
+			Input.KeysDown.Clear();
+		}
+
 		/// <summary>Waits up to the given time for the web requests in flight to be answered.</summary>
 		public static void WaitForNetwork(int milliseconds)
 		{

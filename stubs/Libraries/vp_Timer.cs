@@ -20,6 +20,12 @@ public class vp_Timer : Object
 		return t;
 	}
 
+	/// <summary>For the host: drops every timer, as when the program ends.</summary>
+	public static void CancelAll()
+	{
+		active.Clear();
+	}
+
 	public void Cancel()
 	{
 		active.Remove(this);

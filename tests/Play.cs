@@ -1,0 +1,91 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Drives the example host as a player would: a new game, typed commands, frames.</summary>
+public static class Play
+{
+	public static string Folder;
+
+	/// <summary>A first start on a new save, run to the menu's welcome sheet (the welcome message closed).</summary>
+	public static void NewGame(bool beta = false)
+	{
+		Folder = Path.Combine(Path.GetTempPath(), "fes-test-" + System.Guid.NewGuid().ToString("N"));
+		Restart(beta);
+	}
+
+	/// <summary>The program started again on the same save, run to the menu.</summary>
+	public static void Restart(bool beta = false)
+	{
+		Host.Restart(Folder);
+		Globals.Beta = beta;
+		Frames(10);
+		for (int i = 0; i < 300 && (MenuGameManager.Instance == null || !Sheet<WelcomeSheet>().isActiveAndEnabled || !Visible("Welcome")); i++)
+			Frames(1);
+		Assert.True(Visible("Welcome"));
+	}
+
+	public static bool Visible(string sheet)
+	{
+		MenuSheet s = MenuGameManager.Instance.SheetManager.ActiveSheet;
+		return s != null && s.name == sheet && s.Objs[0].activeInHierarchy && MenuGameManager.Instance.SheetManager.Overlay.onFinished.Count == 0
+			&& MenuGameManager.Instance.SheetManager.BlackOverlay.onFinished.Count == 0;
+	}
+
+	public static T Sheet<T>() where T : MenuSheet
+	{
+		return Object.FindObjectOfType<T>();
+	}
+
+	public static void Frames(int n)
+	{
+		Host.Frames(n);
+		NoExceptions();
+	}
+
+	/// <summary>Runs a command; it must not report an error.</summary>
+	public static string Do(string command)
+	{
+		string output = Host.Run(command);
+		Assert.DoesNotContain("error:", output);
+		NoExceptions();
+		return output;
+	}
+
+	/// <summary>Presses a button that opens a sheet and waits until the sheet has faded in.</summary>
+	public static void Open(string button, string sheet)
+	{
+		Do("press " + button);
+		for (int i = 0; i < 300 && !Visible(sheet); i++) Frames(1);
+		Assert.True(Visible(sheet), sheet + " did not open");
+	}
+
+	static void NoExceptions()
+	{
+		Assert.True(Runtime.Exceptions.Count == 0, string.Join("\n", Runtime.Exceptions));
+	}
+
+	public static string Show(string path) { return Do("show " + path); }
+
+	/// <summary>Frames until the server's reply to the last request has been handed on.</summary>
+	public static void Reply()
+	{
+		Frames(2);
+		for (int i = 0; i < 50 && APIManager.Instance.WaitTime > 0; i++) Frames(1);
+	}
+
+	/// <summary>Frames until the notification shows the text, or fails.</summary>
+	public static void Notified(string text)
+	{
+		for (int i = 0; i < 400; i++)
+		{
+			SSNotification n = MenuGameManager.Instance.SheetManager.Notification;
+			if (n.Text.gameObject.activeInHierarchy && n.Text.text == text) return;
+			Frames(1);
+		}
+		Assert.Fail("no notification " + text);
+	}
+
+	public static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
+	public static GameDataProperties Data { get { return GameObject.Find("_GameData_").GetComponent<GameDataProperties>(); } }
+}
