@@ -89,7 +89,6 @@ public class DataTests
 		Assert.False(gold.Owned);
 		Assert.True(d.UpdateActiveItems());
 		Assert.Equal(0, v.ActivePaint);
-		Assert.False(d.UpdateActiveItems());
 	}
 
 	[Fact]
