@@ -49,7 +49,8 @@ public class LocalPlayer
 	public float TimeOfDay { get; set; } = 0.4f;
 	public float TimeStart { get; set; }
 
-	public bool Online { get; set; }
+	/// <summary>Whether the server answered the last request; taken as true until one fails.</summary>
+	public bool Online { get; set; } = true;
 	public bool RealGameplay { get; set; }
 	public bool SaveGameLoaded { get; set; }
 	public bool ServerSaved { get; set; }
@@ -64,7 +65,6 @@ public class LocalPlayer
 	List<string> _iaps = new List<string>();
 	List<string> _freeIaps = new List<string>();
 	List<Product> _purchases = new List<Product>();
-	List<Product> _refunds = new List<Product>();
 
 	public bool IsItem(int id) { return _items.Contains(id); }
 	public void AddItem(int id) { if (!_items.Contains(id)) _items.Add(id); }
@@ -87,13 +87,23 @@ public class LocalPlayer
 	public void RemovePurchase(Product p) { _purchases.Remove(p); }
 	public Product GetPurchase() { return _purchases.Count > 0 ? _purchases[0] : null; }
 
-	/// <summary>Hands out each refunded product once.</summary>
+	/// <summary>
+	/// A store product the player holds that the store no longer has a receipt for: refunded. Only
+	/// products that are kept (not consumed) hold a receipt; each is handed out once.
+	/// </summary>
 	public Product GetRefund()
 	{
-		if (_refunds.Count == 0) return null;
-		Product p = _refunds[0];
-		_refunds.RemoveAt(0);
-		return p;
+		if (!Globals.BillerReady) return null;
+		foreach (string id in _iaps)
+		{
+			Product p = IAPManager.Instance.GetProduct(id);
+			if (p != null && p.definition.type != ProductType.Consumable && !p.hasReceipt)
+			{
+				_iaps.Remove(id);
+				return p;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>

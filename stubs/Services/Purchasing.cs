@@ -29,6 +29,7 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition;
 		public ProductMetadata metadata;
 		public string receipt;
+		public bool hasReceipt { get { return receipt != null; } }
 	}
 
 	public class ProductCollection
@@ -127,7 +128,7 @@ namespace UnityEngine.Purchasing
 			listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = p });
 		}
 
-		public void ConfirmPendingPurchase(Product p) { p.receipt = null; }
+		public void ConfirmPendingPurchase(Product p) { if (p.definition.type == ProductType.Consumable) p.receipt = null; }
 		public T GetExtension<T>() { return (T)(object)this; }
 		public void RestoreTransactions(Action<bool> callback) { callback(true); }
 	}
