@@ -91,13 +91,29 @@ public static class Host
 		}
 	}
 
-	/// <summary>The active object at a path of names joined by '/'.</summary>
+	/// <summary>
+	/// The active object at a path of names joined by '/', from a root or from anywhere below one;
+	/// "Name[i]" is the i-th of same-named siblings, as tree prints them.
+	/// </summary>
 	public static GameObject Find(string path)
 	{
-		var active = Runtime.AllObjects().Where(o => o.activeInHierarchy).ToList();
-		GameObject go = active.FirstOrDefault(o => Runtime.Matches(o, "/" + path.Trim('/'))) ?? active.FirstOrDefault(o => Runtime.Matches(o, path.Trim('/')));
-		if (go == null) throw new ArgumentException("no active object at " + path);
-		return go;
+		string[] parts = path.Trim('/').Split('/');
+		foreach (GameObject start in Runtime.AllObjects().Where(o => o.activeInHierarchy && Label(o.transform) == parts[0]).ToList())
+		{
+			Transform t = start.transform;
+			for (int i = 1; i < parts.Length && t != null; i++)
+				t = t.Cast<Transform>().FirstOrDefault(c => c.gameObject.activeInHierarchy && Label(c) == parts[i]);
+			if (t != null) return t.gameObject;
+		}
+		throw new ArgumentException("no active object at " + path);
+	}
+
+	/// <summary>The name, with the index among active same-named siblings when there are several.</summary>
+	static string Label(Transform t)
+	{
+		if (t.parent == null) return t.name;
+		var same = t.parent.Cast<Transform>().Where(c => c.name == t.name && c.gameObject.activeInHierarchy).ToList();
+		return same.Count > 1 ? t.name + "[" + same.IndexOf(t) + "]" : t.name;
 	}
 
 	/// <summary>Carries out one typed command and returns what it printed.</summary>
@@ -167,7 +183,7 @@ public static class Host
 	static void Tree(Transform t, int depth, StringBuilder sb)
 	{
 		if (!t.gameObject.activeInHierarchy) return;
-		sb.Append(' ', depth * 2).Append(t.name);
+		sb.Append(' ', depth * 2).Append(Label(t));
 		bool widget = t.GetComponent<UILabel>() != null || t.GetComponent<UIToggle>() != null || t.GetComponent<UIProgressBar>() != null;
 		if (widget) sb.Append(": ").Append(State(t.gameObject));
 		sb.AppendLine();

@@ -142,10 +142,9 @@ namespace FesServer
 					int item = Int(a, "itemid");
 					int price = _cat.ItemPrice(item);
 					if (price < 0) return Error("errNoItem");
-					if (l.Items.Contains(item)) return Error("errOwned");
 					if (price > l.Funds) return Error("errNoFunds");
 					l.Funds -= price;
-					l.Items.Add(item);
+					if (!l.Items.Contains(item)) l.Items.Add(item);
 					r["itemid"] = item;
 					break;
 				}
