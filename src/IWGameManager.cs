@@ -71,7 +71,7 @@ public class IWGameManager : CarGameManager
     {
       if (_stats == null)
       {
-        _stats = LocalPlayer.Instance().ActiveProfile.AddStats();
+        _stats = global::LocalPlayer.Instance().ActiveProfile.AddStats();
         _stats.VehicleId = _local.VehicleID;
       }
       return _stats;

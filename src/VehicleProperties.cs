@@ -37,6 +37,7 @@ public class VehicleProperties : MonoBehaviour
 	public int[] Accessories = new int[System.Enum.GetValues(typeof(AccessoryType)).Length];
 	public Color CustomColor = Color.white;
 	public bool InDepot = true;
+	public bool Ticket;
 	public string SpawnCell;
 	public string WorldMap;
 	public float Snow;

@@ -64,6 +64,8 @@ namespace UnityEngine
 		}
 	}
 
+	public enum HideFlags { None, HideAndDontSave = 61 }
+
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
@@ -72,6 +74,7 @@ namespace UnityEngine
 		internal int scene;
 		public int layer;
 		public string tag = "Untagged";
+		public HideFlags hideFlags;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
@@ -150,6 +153,7 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public Component GetComponent(Type t) { return go.GetComponent(t); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
+		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }

@@ -6,6 +6,17 @@ namespace UnityEngine
 	{
 		public float fieldOfView = 60f;
 		public float farClipPlane = 1000f;
+		public float orthographicSize = 5f;
+		public Rect rect = new Rect(0, 0, 1, 1);
+		public RenderTexture targetTexture;
+
+		/// <summary>Where a point would be drawn on the screen, looking along the camera's forward.</summary>
+		public Vector3 WorldToScreenPoint(Vector3 p)
+		{
+			Vector3 l = transform.InverseTransformPoint(p);
+			float k = l.z > 0.01f ? 1f / (l.z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad)) : 0f;
+			return new Vector3((l.x * k + 1f) * 0.5f * Screen.width, (l.y * k + 1f) * 0.5f * Screen.height, l.z);
+		}
 		public static Camera main
 		{
 			get
@@ -50,14 +61,24 @@ namespace UnityEngine
 
 	public enum TextureFormat { RGB24, RGBA32 }
 
+	/// <summary>Pixels kept as RGB bytes; "encoding" writes them as they are, nothing is drawn.</summary>
 	public class Texture2D : Texture
 	{
 		byte[] data;
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		public Texture2D(int width, int height) { this.width = width; this.height = height; data = new byte[width * height * 3]; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+		public void SetPixels32(Color32[] colors)
+		{
+			for (int i = 0; i < colors.Length && i * 3 + 2 < data.Length; i++)
+			{
+				data[i * 3] = colors[i].r;
+				data[i * 3 + 1] = colors[i].g;
+				data[i * 3 + 2] = colors[i].b;
+			}
+		}
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void Apply() { }
-		public byte[] EncodeToPNG() { return data ?? new byte[0]; }
+		public byte[] EncodeToJPG(int quality) { return (byte[])data.Clone(); }
 		public bool LoadImage(byte[] bytes) { data = bytes; return bytes != null && bytes.Length > 0; }
 	}
 
@@ -86,6 +107,8 @@ namespace UnityEngine
 		public AudioClip clip;
 		public void PlayOneShot(AudioClip clip) { }
 	}
+
+	public class Animator : Behaviour { }
 
 	public static class AudioListener
 	{

@@ -328,8 +328,8 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		/// <summary>The fixed frame step of the stand-in, in seconds.</summary>
-		public const float Step = 1f / 30f;
+		/// <summary>The fixed frame step of the stand-in, in seconds; the host may change it.</summary>
+		public static float Step = 1f / 30f;
 		public static float time;
 		public static float unscaledTime;
 		public static float timeScale = 1f;

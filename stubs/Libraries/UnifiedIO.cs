@@ -17,13 +17,13 @@ namespace UnifiedIO
 	public static class Directory
 	{
 		public static string Root { get { return Store.Root; } set { Store.Root = value; } }
-		public static IList<string> EnumerateFiles(string path, string searchPattern, SearchOption option)
+		public static string[] EnumerateFiles(string path, string searchPattern, SearchOption option)
 		{
 			string dir = Store.Full(path);
 			var list = new List<string>();
 			foreach (string f in System.IO.Directory.EnumerateFiles(dir, searchPattern ?? "*", option))
 				list.Add(Path.GetRelativePath(Store.Root, f));
-			return list;
+			return list.ToArray();
 		}
 	}
 

@@ -22,6 +22,7 @@ public class UILabel : UIWidget
 public class UISprite : UIWidget
 {
 	public string spriteName = "";
+	public float fillAmount = 1f;
 }
 
 public class UITexture : UIWidget

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Refill dialog; the slider holds the target fill as a fraction of capacity, never below the
 /// current amount.
 /// </summary>
-public class BuyWaterUI : MonoBehaviour
+public class BuyFuelUI : MonoBehaviour
 {
 	public UILabel		Liters;
 	public UILabel		Price;
@@ -15,7 +15,6 @@ public class BuyWaterUI : MonoBehaviour
 	
 	private float		_tankCapacity;
 	private float		_currentAmount;
-	private float		_suppressant;
 	private float		_suppressantPrice = 1.012f;
 	private int			_adValue;
 	private bool		_adValuesActive;
@@ -103,14 +102,12 @@ public class BuyWaterUI : MonoBehaviour
 			_onCancelCallback();
 	}
 	
-	public void Show(VehicleProperties vp, float suppressantPrice, int adValue, bool ads, SSTools.CallbackArg buyMoneyCallback,  SSTools.CallbackArg buyAdsCallback, SSTools.Callback cancelCallback)
+	public void Show(float tankCapacity, float currentAmount, float suppressantPrice, int adValue, bool ads, SSTools.CallbackArg buyMoneyCallback,  SSTools.CallbackArg buyAdsCallback, SSTools.Callback cancelCallback)
 	{
 		_done = false;
-		_tankCapacity = vp.WaterCapacity;
-		// Current amount is the water level scaled by the suppressant factor.
-		_currentAmount = vp.Water * vp.Suppressant;
+		_tankCapacity = tankCapacity;
+		_currentAmount = currentAmount;
 		_suppressantPrice = suppressantPrice;
-		_suppressant = vp.Suppressant;
 		_adValue = adValue;
 		_onBuyCallback = buyMoneyCallback;
 		_onAdsCallback = buyAdsCallback;

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>The fire depot's cell: where a truck in the depot starts, and arrows to and from the depot.</summary>
+public class IWFireDepotCell : IWCell
+{
+	public Transform Spawn;
+	public GameObject EntryArrow;
+	public GameObject ExitArrow;
+
+	public void ResetDirectionArrows()
+	{
+		HideDirectionArrow();
+		EntryArrow.SetActive(false);
+		ExitArrow.SetActive(false);
+	}
+
+	public void ShowDepotEntryDirection(IWDirection side)
+	{
+		PointArrow(EntryArrow, side);
+	}
+
+	public void ShowDepotExitDirection(IWDirection side)
+	{
+		PointArrow(ExitArrow, side);
+	}
+}
