@@ -17,6 +17,7 @@ public static class Host
 		{ "Intro", IntroScene.Build },
 		{ "LevelLoader", LevelLoaderScene.Build },
 		{ "Menu", MenuScene.Build },
+		{ "IW_World", WorldScene.Build },
 	};
 
 	/// <summary>Every static of the game as it starts, read before any of its code has run.</summary>

@@ -117,6 +117,7 @@ public static class Prefabs
 		vp.Prefab = VehiclePrefab(id, name, b);
 	}
 
+
 	static GameObject VehiclePrefab(int id, string name, int b)
 	{
 		GameObject go = B.Obj("Truck" + id);
@@ -128,6 +129,7 @@ public static class Prefabs
 		vim.BodyMaterial = new Material();
 		vim.ExteriorObjects = new[] { B.Obj("Mirrors", go.transform) };
 		vim.InteriorObjects = new[] { B.Obj("Cabin", go.transform) };
+		WorldPrefabs.Equip(go, vim);
 		Transform acc = B.Obj("Accessories", go.transform).transform;
 		var list = new List<AccessoryProperties>();
 		string[] names = { "杂物", "警灯", "排气管", "保险杠", "遮阳板" };

@@ -39,6 +39,7 @@ public class VehicleInputManager : MonoBehaviour
 	bool _rain, _rainPaused;
 	float _updown = 0.5f, _fwdbck = 0.5f, _leftright = 0.5f;
 	Vector3 _seatBase;
+	CarController _controller = new CarController();
 	Vector3 _lastPos;
 	float _distance;
 	float _fuelStart;
@@ -81,9 +82,9 @@ public class VehicleInputManager : MonoBehaviour
 		Camera chase = Camera.main;
 		chase.GetComponent<CameraSmoothFollow>().Target = transform;
 		DriverCamera.GetComponent<CameraFreeView>().Target = Seat;
-		DriverCamera.GetComponent<CameraFreeView>().Controller = new CarController();
+		DriverCamera.GetComponent<CameraFreeView>().Controller = _controller;
 		_cams = new[] { DriverCamera, chase, TopCamera };
-		_seatBase = DriverCamera.transform.localPosition;
+		_seatBase = Seat.localPosition;
 		SetCamera(camera);
 		ResetDistancePosition();
 		enabled = true;
@@ -105,6 +106,7 @@ public class VehicleInputManager : MonoBehaviour
 		_drive.throttle = throttle;
 		_drive.brake = brake;
 		_drive.steering = steer;
+		_controller.steerInput = steer;
 		_drive.handbrake = _handbrake ? 1f : handbrake;
 		_distance += (transform.position - _lastPos).magnitude;
 		_lastPos = transform.position;
@@ -242,7 +244,8 @@ public class VehicleInputManager : MonoBehaviour
 		_updown = updown;
 		_fwdbck = fwdbck;
 		_leftright = leftright;
-		DriverCamera.transform.localPosition = _seatBase + new Vector3(leftright - 0.5f, updown - 0.5f, fwdbck - 0.5f) * 0.4f;
+		Seat.localPosition = _seatBase + new Vector3(leftright - 0.5f, updown - 0.5f, fwdbck - 0.5f) * 0.4f;
+		DriverCamera.transform.localPosition = Seat.localPosition;
 	}
 
 	public void StartRain(bool rain)

@@ -151,7 +151,7 @@ public static class MenuScene
 		B.Add<WidgetHelper>(s.BuyIAP, w => w.Widgets = new UIWidget[] { s.BuyIAP.GetComponentInChildren<UILabel>(true) });
 	}
 
-	static void Messages(Transform ui)
+	public static void Messages(Transform ui)
 	{
 		GameObject go = B.Obj("Messages", ui);
 		GameObject box = B.Obj("Box", go.transform);
