@@ -86,6 +86,30 @@ public static class Play
 		Assert.Fail("no notification " + text);
 	}
 
+	/// <summary>A new game, driven from the garage through the controls sheet into the world, faded in.</summary>
+	public static void ToWorld(bool beta = false, System.Action beforeDriving = null)
+	{
+		NewGame(beta);
+		if (beforeDriving != null) beforeDriving();
+		Open("Welcome/Panel/Next", "GarageMenu");
+		Open("GarageMenu/Panel/Next", "Controls");
+		Do("press Controls/Panel/Next");
+		for (int i = 0; i < 3000 && (Game == null || Game.VIM == null); i++) Frames(1);
+		Assert.NotNull(Game.VIM);
+		for (int i = 0; i < 200 && OverlayManager.Instance.IsPlaying(); i++) Frames(1);
+		Frames(45);
+	}
+
+	public static IWGameManager Game { get { return GameManager.Instance() as IWGameManager; } }
+	public static VehicleInputManager Vim { get { return Game.VIM; } }
+
+	/// <summary>Frames until the condition holds, or fails with the message.</summary>
+	public static void Until(System.Func<bool> condition, string message, int frames = 600)
+	{
+		for (int i = 0; i < frames && !condition(); i++) Frames(1);
+		Assert.True(condition(), message);
+	}
+
 	public static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
 	public static GameDataProperties Data { get { return GameObject.Find("_GameData_").GetComponent<GameDataProperties>(); } }
 }

@@ -12,7 +12,7 @@ namespace UnityEngine
 		public bool isTrigger;
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-		internal bool Live { get { return !destroyed && _enabled && gameObject.activeInHierarchy; } }
+		internal bool Live { get { return !destroyed && go != null && !go.destroyed && _enabled && go.activeInHierarchy; } }
 	}
 
 	public class BoxCollider : Collider
@@ -70,6 +70,8 @@ namespace UnityEngine
 					if (c is Collider col && col.Live) list.Add(col);
 			return list;
 		}
+
+		internal static void Reset() { touching.Clear(); }
 
 		public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
 		{
@@ -139,7 +141,7 @@ namespace UnityEngine
 			foreach (var pair in now)
 				if (!touching.Contains(pair)) Notify(pair, "OnTriggerEnter");
 			foreach (var pair in touching)
-				if (!now.Contains(pair)) Notify(pair, "OnTriggerExit");
+				if (!now.Contains(pair) && pair.Item1.Live && pair.Item2.Live) Notify(pair, "OnTriggerExit");
 			touching.Clear();
 			touching.UnionWith(now);
 		}

@@ -220,6 +220,7 @@ namespace UnityEngine
 			loading = 0;
 			Exceptions.Clear();
 			Input.KeysDown.Clear();
+			Physics.Reset();
 		}
 
 		/// <summary>Waits up to the given time for the web requests in flight to be answered.</summary>
