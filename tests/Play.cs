@@ -67,6 +67,8 @@ public static class Play
 
 	public static string Show(string path) { return Do("show " + path); }
 
+	public static UILabel Find(string path) { return Host.Find(path).GetComponent<UILabel>(); }
+
 	/// <summary>Frames until the server's reply to the last request has been handed on.</summary>
 	public static void Reply()
 	{
