@@ -81,6 +81,7 @@ public class BuyFuelUI : MonoBehaviour
 		
 		Tank.value = targetAmount / _tankCapacity;
 		UpdateEffectiveness(buyAmt);
+		_adValuesActive = true;
 	}
 	
 	private void Hide()

@@ -1694,14 +1694,14 @@ public class IWGameManager : CarGameManager
   
 	void ShowFundsResource()
 	{
-		_gmh.TWFunds.gameObject.SetActive(false);
-		_gmh.TWWater.gameObject.SetActive(true);
-		_gmh.TWWater.to = Vector3.one;
-		_gmh.TWWater.onFinished.Clear();
-		_gmh.TWWater.onFinished.Add(new EventDelegate(UpdateCurrentResource));
-		_gmh.TWWater.SetStartToCurrentValue();
-		_gmh.TWWater.ResetToBeginning();
-		_gmh.TWWater.PlayForward();
+		_gmh.TWWater.gameObject.SetActive(false);
+		_gmh.TWFunds.gameObject.SetActive(true);
+		_gmh.TWFunds.to = Vector3.one;
+		_gmh.TWFunds.onFinished.Clear();
+		_gmh.TWFunds.onFinished.Add(new EventDelegate(UpdateCurrentResource));
+		_gmh.TWFunds.SetStartToCurrentValue();
+		_gmh.TWFunds.ResetToBeginning();
+		_gmh.TWFunds.PlayForward();
 	}
   
 	void ShowWaterResource()

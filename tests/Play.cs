@@ -67,6 +67,13 @@ public static class Play
 
 	public static string Show(string path) { return Do("show " + path); }
 
+	/// <summary>The text of the active label at the path, or null when there is none.</summary>
+	public static string Text(string path)
+	{
+		GameObject go = GameObject.Find(path);
+		return go != null ? go.GetComponent<UILabel>().text : null;
+	}
+
 	public static UILabel Find(string path) { return Host.Find(path).GetComponent<UILabel>(); }
 
 	/// <summary>Frames until the server's reply to the last request has been handed on.</summary>
@@ -81,7 +88,7 @@ public static class Play
 	{
 		for (int i = 0; i < 400; i++)
 		{
-			SSNotification n = MenuGameManager.Instance.SheetManager.Notification;
+			SSNotification n = Object.FindObjectOfType<SSNotification>();
 			if (n.Text.gameObject.activeInHierarchy && n.Text.text == text) return;
 			Frames(1);
 		}
@@ -100,6 +107,17 @@ public static class Play
 		Assert.NotNull(Game.VIM);
 		for (int i = 0; i < 200 && OverlayManager.Instance.IsPlaying(); i++) Frames(1);
 		Frames(45);
+	}
+
+	/// <summary>Puts the truck at a place of a cell (x, y), stopped, and lets the world follow.</summary>
+	public static void Place(int x, int y, float localX, float localZ)
+	{
+		IWCell c = IWPlayer.Instance.Cell;
+		Vector3 p = c.Transf.position + new Vector3((x - c.X) * IWCell.Size + localX, 1, (y - c.Y) * IWCell.Size + localZ);
+		Do("place " + Vim.name + " " + p.x + " " + p.y + " " + p.z);
+		Frames(25);
+		Do("place " + Vim.name + " " + p.x + " " + p.y + " " + p.z);
+		Frames(25);
 	}
 
 	public static IWGameManager Game { get { return GameManager.Instance() as IWGameManager; } }

@@ -109,7 +109,7 @@ public static class WorldScene
 		UISlider tank = B.Slider(h.TWWater.transform, "Tank", null, null);
 		h.WaterAmount = B.Label(tank.transform, "Water");
 		B.Tween<TweenScale>(h.WaterAmount.gameObject);
-		h.TWWater.gameObject.SetActive(false);
+		h.TWFunds.gameObject.SetActive(false);
 		h.Fuel = B.Child<UISprite>(B.Obj("FuelGauge", t).transform, "Fuel");
 		h.Speed = B.Label(t, "Speed");
 		h.Network = B.Obj("Network", t, false);
