@@ -45,6 +45,7 @@ public static class Host
 		if (Server == null)
 		{
 			GameDataProperties data = Prefabs.GameData.GetComponent<GameDataProperties>();
+			data.Initialize();
 			Server = new FesServer.GameServer(new FesServer.Catalogue
 			{
 				ItemPrice = id => data.GetItem(id) == null ? -1 : data.GetItemPrice(id),

@@ -14,6 +14,7 @@ public class SimpleGPSUI : MonoBehaviour
 
 	public void Show(FireObjectData[] fires, int newItems)
 	{
+		gameObject.SetActive(true);
 		foreach (Transform t in Grid.GetChildList()) DestroyImmediate(t.gameObject);
 		foreach (FireObjectData fod in fires)
 		{
@@ -23,7 +24,6 @@ public class SimpleGPSUI : MonoBehaviour
 		}
 		Grid.Reposition();
 		ItemsLbl.text = newItems > 0 ? newItems + " 新物品" : string.Empty;
-		gameObject.SetActive(true);
 	}
 
 	public void OnFire()

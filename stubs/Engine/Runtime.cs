@@ -221,6 +221,7 @@ namespace UnityEngine
 			Exceptions.Clear();
 			Input.KeysDown.Clear();
 			Physics.Reset();
+			Time.timeScale = 1f;
 		}
 
 		/// <summary>Waits up to the given time for the web requests in flight to be answered.</summary>
@@ -231,7 +232,8 @@ namespace UnityEngine
 				System.Threading.Thread.Sleep(1);
 		}
 
-		public static void Frame()
+		/// <summary>Runs Start for the behaviours awoken since, as the engine does before their first update or physics step.</summary>
+		static List<MonoBehaviour> StartPending()
 		{
 			var behaviours = new List<MonoBehaviour>();
 			foreach (GameObject go in objects.ToArray())
@@ -243,12 +245,19 @@ namespace UnityEngine
 					mb.started = true;
 					Send(mb, "Start");
 				}
+			return behaviours;
+		}
+
+		public static void Frame()
+		{
+			List<MonoBehaviour> behaviours = StartPending();
 			BeforeUpdate?.Invoke();
 			foreach (MonoBehaviour mb in behaviours)
 				if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Send(mb, "Update");
 			StepRoutines(false);
 			foreach (MonoBehaviour mb in behaviours)
 				if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Send(mb, "LateUpdate");
+			StartPending();
 			AfterUpdate?.Invoke();
 			StepRoutines(true);
 			foreach (var p in pendingDestroy.ToArray())
