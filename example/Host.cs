@@ -18,6 +18,7 @@ public static class Host
 		{ "LevelLoader", LevelLoaderScene.Build },
 		{ "Menu", MenuScene.Build },
 		{ "IW_World", WorldScene.Build },
+		{ "Traffic", TrafficScene.Build },
 	};
 
 	/// <summary>Every static of the game as it starts, read before any of its code has run.</summary>

@@ -34,6 +34,7 @@ public class IWCell : MonoBehaviour
 			entry.gameObject.SetActive(IsExit(d));
 			exit.gameObject.SetActive(IsExit(d));
 		}
+		foreach (IWNPCMovement npc in GetComponentsInChildren<IWNPCMovement>()) npc.SetVisible(true);
 	}
 
 	void Update()

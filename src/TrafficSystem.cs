@@ -25,7 +25,7 @@ public class TrafficSystem : MonoBehaviour
 	SSTools.IsCallbackArg _clearRoad;
 	float _spawnAfter;
 	float _lightTime;
-	int _phase;
+	int _phase = 3;
 
 	public static TrafficSystem Instance()
 	{
