@@ -116,15 +116,45 @@ public class DrivingTests
 		Assert.Equal(1234f, vp.Water);
 
 		Play.Restart();
-		Play.Open("Welcome/Panel/Next", "GarageMenu");
-		Play.Open("GarageMenu/Panel/Next", "Controls");
-		Play.Do("press Controls/Panel/Next");
-		Play.Until(() => Play.Game != null && Play.Game.VIM != null, "back in the world", 3000);
-		Play.Frames(5);
+		Play.Drive();
 		Assert.Equal("1_0", IWPlayer.Instance.Cell.GetKey());
 		Assert.Equal(60f - IWCell.Size, Play.Vim.transform.position.x, 0);
 		Assert.Equal(fuel, Play.Vim.GetFuelLevel(), 1);
 		Assert.Equal(1234f, Play.Vim.Water);
 		Assert.Equal(0.5f, Play.Vim.Dirt);
+	}
+
+	[Fact]
+	public void TiltSteersAndANamedGamepadTakesOverTheControls()
+	{
+		Play.ToWorld(beforeDriving: () => Play.Local.InputMode = InputMode.eTilt);
+		Assert.NotNull(GameObject.Find("UI/Tilt"));
+		Input.acceleration = new Vector3(0.5f, 0, 0);
+		try
+		{
+			Play.Do("hold Tilt/Accel on");
+			Play.Frames(60);
+			Assert.True(Play.Vim.transform.eulerAngles.y > 1f);
+		}
+		finally
+		{
+			Input.acceleration = Vector3.zero;
+		}
+
+		Input.JoystickNames = new[] { "Pad" };
+		Input.Axes["ThrottleAxis"] = 1f;
+		try
+		{
+			Play.ToWorld();
+			Assert.Null(GameObject.Find("UI/Buttons"));
+			Assert.True(Play.Game.IsGamepad());
+			Play.Frames(60);
+			Assert.True(Play.Vim.Velocity > 1f);
+		}
+		finally
+		{
+			Input.JoystickNames = new string[0];
+			Input.Axes.Clear();
+		}
 	}
 }

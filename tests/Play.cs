@@ -100,12 +100,17 @@ public static class Play
 	{
 		NewGame(beta);
 		if (beforeDriving != null) beforeDriving();
+		Drive();
+	}
+
+	/// <summary>From the menu's welcome sheet through the garage and the controls into the world, faded in.</summary>
+	public static void Drive()
+	{
 		Open("Welcome/Panel/Next", "GarageMenu");
 		Open("GarageMenu/Panel/Next", "Controls");
 		Do("press Controls/Panel/Next");
-		for (int i = 0; i < 3000 && (Game == null || Game.VIM == null); i++) Frames(1);
-		Assert.NotNull(Game.VIM);
-		for (int i = 0; i < 200 && OverlayManager.Instance.IsPlaying(); i++) Frames(1);
+		Until(() => Game != null && Game.VIM != null, "the truck is in the world", 3000);
+		Until(() => !OverlayManager.Instance.IsPlaying(), "the world fades in", 200);
 		Frames(45);
 	}
 

@@ -133,13 +133,9 @@ public class StopsTests
 		Assert.NotNull(GameObject.Find("HUD/QuitConfirm"));
 		Play.Do("press HUD/QuitConfirm/No");
 		Play.Restart();
-		Assert.True(Play.Local.ActiveProfile.GetNextStats() == null);
+		Assert.True(Play.Data.GetVehicle(1).State.Contains("x"));
 
-		Play.Open("Welcome/Panel/Next", "GarageMenu");
-		Play.Open("GarageMenu/Panel/Next", "Controls");
-		Play.Do("press Controls/Panel/Next");
-		Play.Until(() => Play.Game != null && Play.Game.VIM != null, "in the world", 3000);
-		Play.Frames(45);
+		Play.Drive();
 		Play.Place(0, 0, -20, -20);
 		Play.Do("press HUD/DepotBtn");
 		Play.Until(() => MenuGameManager.Instance != null, "back in the menu", 1000);

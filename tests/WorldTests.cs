@@ -97,10 +97,7 @@ public class WorldTests
 			Play.Until(() => MenuGameManager.Instance != null, "back in the menu", 1000);
 			renders = 0;
 			Play.Restart();
-			Play.Open("Welcome/Panel/Next", "GarageMenu");
-			Play.Open("GarageMenu/Panel/Next", "Controls");
-			Play.Do("press Controls/Panel/Next");
-			Play.Until(() => Play.Game != null && Play.Game.VIM != null, "back in the world", 3000);
+			Play.Drive();
 			Assert.Equal(0, renders);
 
 			string folder = System.IO.Path.Combine(Play.Folder, "Resources");
@@ -110,10 +107,7 @@ public class WorldTests
 			System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "Maps", "world.json"), map.Replace("\"version\": 1", "\"version\": 2"));
 			Resources.Folder = folder;
 			Play.Restart();
-			Play.Open("Welcome/Panel/Next", "GarageMenu");
-			Play.Open("GarageMenu/Panel/Next", "Controls");
-			Play.Do("press Controls/Panel/Next");
-			Play.Until(() => Play.Game != null && Play.Game.VIM != null, "in the new world", 3000);
+			Play.Drive();
 			Assert.Equal(16, renders);
 			Assert.Single(UnifiedIO.Directory.EnumerateFiles("", null, System.IO.SearchOption.TopDirectoryOnly), "world0_0-2.jpg");
 		}
