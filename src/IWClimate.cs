@@ -26,7 +26,6 @@ public class IWClimate : MonoBehaviour
 
 	/// <summary>Night is from 0.75 to 0.25 of the day.</summary>
 	public bool Night { get { return _time < 0.25f || _time > 0.75f; } }
-	public bool Raining { get { return _rain; } }
 
 	void Awake()
 	{

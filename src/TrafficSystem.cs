@@ -32,8 +32,6 @@ public class TrafficSystem : MonoBehaviour
 		return _instance;
 	}
 
-	public int CarCount { get { return _cars.Count; } }
-
 	void Awake()
 	{
 		_instance = this;

@@ -125,7 +125,6 @@ public class WorldTests
 		Assert.True(IWClimate.Instance.Night);
 		Assert.True(Play.Vim.IsHeadlamps());
 		Play.Do("press HUD/DevCompleteMission");
-		Assert.True(IWClimate.Instance.Raining);
 		Assert.NotNull(GameObject.Find(Truck.name + "/RainDrops"));
 	}
 

@@ -180,7 +180,6 @@ namespace UnityEngine
 		internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
-		public void StopAllCoroutines() { Runtime.StopCoroutines(this); }
 		public void Invoke(string method, float time)
 		{
 			MethodInfo m = Runtime.FindMethod(GetType(), method);
@@ -191,7 +190,6 @@ namespace UnityEngine
 			yield return new WaitForSeconds(time);
 			a();
 		}
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	/// <summary>Copies a hierarchy for Instantiate and re-points references inside it to the copies.</summary>

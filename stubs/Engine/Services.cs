@@ -66,8 +66,6 @@ namespace UnityEngine
 		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static string GetString(string key, string def = "") { string v; return Values.TryGetValue(key, out v) ? v : def; }
 		public static void SetString(string key, string value) { Values[key] = value; Save(); }
-		public static int GetInt(string key, int def = 0) { string v; return Values.TryGetValue(key, out v) ? int.Parse(v) : def; }
-		public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
 	}
 
 	public class TextAsset : Object
@@ -102,7 +100,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
-		public static readonly HashSet<KeyCode> KeysHeld = new HashSet<KeyCode>();
 		public static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
 		public static readonly HashSet<string> ButtonsDown = new HashSet<string>();
 		public static readonly HashSet<string> ButtonsUp = new HashSet<string>();
@@ -114,7 +111,7 @@ namespace UnityEngine
 		static Input() { Runtime.AfterUpdate += () => { KeysDown.Clear(); ButtonsDown.Clear(); ButtonsUp.Clear(); }; }
 
 		public static bool GetKeyDown(KeyCode key) { return KeysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return KeysHeld.Contains(key) || KeysDown.Contains(key); }
+		public static bool GetKey(KeyCode key) { return KeysDown.Contains(key); }
 		public static float GetAxis(string name) { float v; return Axes.TryGetValue(name, out v) ? v : 0f; }
 		public static float GetAxisRaw(string name) { return GetAxis(name); }
 		public static bool GetButtonDown(string name) { return ButtonsDown.Contains(name); }
@@ -133,7 +130,7 @@ namespace UnityEngine
 	public class SerializeField : Attribute { }
 	public class HideInInspector : Attribute { }
 	public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-	public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
+	public class CreateAssetMenuAttribute : Attribute { }
 
 	public class ScriptableObject : Object { }
 
@@ -160,10 +157,6 @@ namespace UnityEngine.SceneManagement
 		/// <summary>Set by the host: builds the named scene, and returns false when it has no such scene.</summary>
 		public static Func<string, bool> Builder;
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		static Scene active;
-
-		public static Scene GetActiveScene() { return active; }
-
 		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
 		public static void LoadScene(string name, LoadSceneMode mode)
 		{
@@ -193,9 +186,7 @@ namespace UnityEngine.SceneManagement
 				Debug.LogError("Scene '" + name + "' couldn't be loaded: the host has no such scene");
 				return;
 			}
-			Scene scene = new Scene { name = name };
-			if (mode == LoadSceneMode.Single) active = scene;
-			sceneLoaded?.Invoke(scene, mode);
+			sceneLoaded?.Invoke(new Scene { name = name }, mode);
 		}
 	}
 

@@ -71,7 +71,6 @@ public class UIToggle : MonoBehaviour
 {
 	public static UIToggle current;
 	public int group;
-	public bool optionCanBeNone;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	bool _value;
 
@@ -96,7 +95,7 @@ public class UIToggle : MonoBehaviour
 
 	void OnClick()
 	{
-		if (enabled) value = group == 0 || optionCanBeNone ? !_value : true;
+		if (enabled) value = group == 0 ? !_value : true;
 	}
 }
 
@@ -191,7 +190,6 @@ public class EventDelegate
 	public MonoBehaviour target;
 	public string methodName;
 	[NonSerialized] Callback _callback;
-	public bool oneShot;
 
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { _callback = call; }
@@ -209,11 +207,7 @@ public class EventDelegate
 	public static void Execute(List<EventDelegate> list)
 	{
 		if (list == null) return;
-		foreach (EventDelegate d in list.ToArray())
-		{
-			d.Execute();
-			if (d.oneShot) list.Remove(d);
-		}
+		foreach (EventDelegate d in list.ToArray()) d.Execute();
 	}
 }
 
