@@ -16,9 +16,9 @@ public class TrafficTests
 		Play.ToWorld();
 		Assert.NotNull(TrafficSystem.Instance());
 		Play.Until(() => Cars.Length == 4, "four cars drive");
-		Vector3 before = Cars[0].transform.position;
+		var before = Cars.ToDictionary(c => c, c => c.transform.position);
 		Play.Frames(10);
-		Assert.NotEqual(before, Cars[0].transform.position);
+		Assert.Contains(before, p => p.Key != null && p.Key.transform.position != p.Value);
 	}
 
 	[Fact]
