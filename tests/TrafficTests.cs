@@ -27,15 +27,13 @@ public class TrafficTests
 		Play.ToWorld();
 		Play.Until(() => Cars.Length == 4, "four cars drive");
 		Play.Do("press HUD/BeaconsBtn");
-		GameObject car = Cars[0];
-		car.transform.position = Play.Vim.transform.position + new Vector3(10, 0, 10);
-		Vector3 at = car.transform.position;
+		GameObject[] cars = Cars;
+		foreach (GameObject c in cars) c.transform.position = Play.Vim.transform.position + new Vector3(10, 0, 10);
 		Play.Frames(10);
-		Assert.Equal(at, car.transform.position);
-		car.transform.position = Play.Vim.transform.position + new Vector3(80, 0, 10);
-		at = car.transform.position;
+		Assert.All(cars, c => Assert.Equal(Play.Vim.transform.position + new Vector3(10, 0, 10), c.transform.position));
+		foreach (GameObject c in cars) c.transform.position = Play.Vim.transform.position + new Vector3(80, 0, 10);
 		Play.Frames(10);
-		Assert.NotEqual(at, car.transform.position);
+		Assert.Contains(cars, c => c != null && c.transform.position != Play.Vim.transform.position + new Vector3(80, 0, 10));
 
 		Play.Place(1, 0, -50, -2);
 		Play.Do("press HUD/HelpButton");
