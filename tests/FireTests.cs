@@ -22,11 +22,11 @@ public class FireTests
 		Assert.Equal(new[] { 1, 2, 2, 4 }, Active.Values.Select(f => f.Category).OrderBy(c => c).ToArray());
 		Assert.Contains(356, Active.Keys);
 
-		FireObjectData far = Active.Values.First(f => f.Number != 356 && !IWManager.Instance.IsCellVisible(f.Key) && f.FireLod < f.MaxLod);
-		int lod = far.FireLod;
+		FireObjectData far = Active.Values.First(f => f.Number != 356 && !IWManager.Instance.IsCellVisible(f.Key));
+		far.FireLod = 0;
 		far.FireTime = SSTools.Seconds() - 1;
 		Play.Frames(35);
-		Assert.Equal(lod + 1, far.FireLod);
+		Assert.Equal(1, far.FireLod);
 		Assert.True(far.FireTime > SSTools.Seconds());
 
 		far.FireLod = far.MaxLod;
