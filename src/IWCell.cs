@@ -27,12 +27,21 @@ public class IWCell : MonoBehaviour
 	{
 		_data = data;
 		_loading = true;
+		var exits = new System.Collections.Generic.List<TrafficWaypoint>();
 		foreach (IWDirection d in new[] { IWDirection.IWNorth, IWDirection.IWEast, IWDirection.IWSouth, IWDirection.IWWest })
 		{
 			TrafficWaypoint entry, exit;
 			Side(d, out entry, out exit);
 			entry.gameObject.SetActive(IsExit(d));
 			exit.gameObject.SetActive(IsExit(d));
+			if (IsExit(d)) exits.Add(exit);
+		}
+		// Inside the cell a road leads from each side's entry to the other sides' exits.
+		foreach (IWDirection d in new[] { IWDirection.IWNorth, IWDirection.IWEast, IWDirection.IWSouth, IWDirection.IWWest })
+		{
+			TrafficWaypoint entry, exit;
+			Side(d, out entry, out exit);
+			entry.Destinations = exits.FindAll(x => x != exit).ToArray();
 		}
 		foreach (IWNPCMovement npc in GetComponentsInChildren<IWNPCMovement>()) npc.SetVisible(true);
 	}

@@ -8,7 +8,8 @@ using UnityEngine;
 public class IWClimate : MonoBehaviour
 {
 	public Light Sun;
-	public float RainChance = 0.002f;
+	/// <summary>How often rain starts, per second, when it may.</summary>
+	public float RainChance = 1f / 600f;
 	public float RainDuration = 120f;
 
 	public bool CanRain;
@@ -65,7 +66,7 @@ public class IWClimate : MonoBehaviour
 		_time -= Mathf.FloorToInt(_time);
 		UpdateSun();
 		if (_rain && Time.time > _rainEnd) SetRain(false);
-		else if (!_rain && CanRain && Random.Range(0f, 1f) < RainChance) SetRain(true);
+		else if (!_rain && CanRain && Random.Range(0f, 1f) < RainChance * Time.deltaTime) SetRain(true);
 		if (!_rain) Outside = Mathf.MoveTowards(Outside, 0f, Time.deltaTime / RainDuration);
 	}
 

@@ -72,7 +72,8 @@ public class TrafficSystem : MonoBehaviour
 		TrafficWaypoint[] points = FindObjectsOfType<TrafficWaypoint>();
 		if (points.Length == 0) return;
 		TrafficWaypoint wp = points[Random.Range(0, points.Length)];
-		Car c = new Car { Go = Instantiate(CarPrefab, wp.Transf.position, wp.Transf.rotation), Target = wp };
+		if (wp.Destinations.Length == 0) return;
+		Car c = new Car { Go = Instantiate(CarPrefab, wp.Transf.position, wp.Transf.rotation), Target = wp.Destinations[0] };
 		_cars.Add(c);
 	}
 

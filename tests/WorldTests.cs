@@ -121,7 +121,7 @@ public class WorldTests
 	[Fact]
 	public void NightTurnsTheHeadlightsOnAndTheBetaRainButtonStartsTheRain()
 	{
-		Play.ToWorld(beta: true, beforeDriving: () => Play.Local.DayNightType = 2);
+		Play.ToWorld(beta: true, beforeDriving: () => { Play.Local.DayNightType = 2; Play.Local.RainMode = 1; });
 		Assert.True(IWClimate.Instance.Night);
 		Assert.True(Play.Vim.IsHeadlamps());
 		Play.Do("press HUD/DevCompleteMission");
