@@ -1,4 +1,4 @@
-// Stand-in for the UnifiedIO library: files kept in one folder (UnifiedIO.Root).
+// Stand-in for the UnifiedIO library: files kept in one folder (UnifiedIO.Directory.Root).
 using System.Collections.Generic;
 using System.IO;
 
