@@ -35,10 +35,14 @@ public static class Host
 	public static FesServer.GameServer Server;
 	public static bool Quit;
 
-	/// <summary>Starts once per process; the saved game and files go to a new folder unless one is given.</summary>
+	/// <summary>
+	/// Starts the game; the saved game, the files and the server's ledger are kept in the folder given,
+	/// else in the one the environment variable FES_DATA_FOLDER names, else in "fes-game" under the
+	/// system's temporary folder.
+	/// </summary>
 	public static void Start(string dataFolder = null)
 	{
-		dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "fes-" + Guid.NewGuid().ToString("N"));
+		dataFolder = dataFolder ?? Environment.GetEnvironmentVariable("FES_DATA_FOLDER") ?? Path.Combine(Path.GetTempPath(), "fes-game");
 		Directory.CreateDirectory(dataFolder);
 		PlayerPrefs.FilePath = Path.Combine(dataFolder, "playerprefs.json");
 		PlayerPrefs.Reload();
@@ -58,6 +62,7 @@ public static class Host
 			});
 			Environment.SetEnvironmentVariable("FES_SERVER_URL", Server.Start(0));
 		}
+		Server.Open(Path.Combine(dataFolder, "ledger.json"));
 		SceneManager.Builder = name =>
 		{
 			Action build;

@@ -124,7 +124,6 @@ public class LocalPlayer
 			Funds = SSTools.GetDictInt("funds", save);
 			Fires = SSTools.GetDictInt("fires", save);
 			VehicleID = SSTools.GetDictInt("vehicle", save);
-			Token = SSTools.GetDictString("token", save);
 			_items.Clear();
 			foreach (object o in save["items"] as IList) _items.Add(System.Convert.ToInt32(o));
 			_iaps.Clear();
@@ -188,7 +187,6 @@ public class LocalPlayer
 		save.Add("funds", Funds);
 		save.Add("fires", Fires);
 		save.Add("vehicle", VehicleID);
-		save.Add("token", Token);
 		save.Add("items", _items);
 		save.Add("iap", _iaps);
 		save.Add("freeiap", _freeIaps);

@@ -488,6 +488,7 @@ public class MenuGameManager : MonoBehaviour {
 		{
 			_offerTimer = vp_Timer.In (Random.Range(20f, 40f), OnOfferTimer, 1, 0f);
 			_currentOffer.gameObject.SetActive (false);
+			_currentOffer = null;
 		}
 		else
 		{

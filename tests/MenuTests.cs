@@ -6,7 +6,7 @@ using Xunit;
 public class MenuTests
 {
 	[Fact]
-	public void FirstStartWelcomesAndOwnsTheDefaultVehicleThenTheNextStartDoesNot()
+	public void FirstStartWelcomesThenALaterStartLoadsTheSaveAndItsAdsStillPay()
 	{
 		Play.NewGame();
 		Assert.Equal("欢迎进入消防世界.", Play.Show("Messages/Box/Text"));
@@ -15,12 +15,21 @@ public class MenuTests
 		Play.Do("press Messages/Box/Ok");
 		Play.Open("Welcome/Panel/Next", "GarageMenu");
 		Assert.Equal("消防车", Play.Show("GarageMenu/Panel/LCD/Name"));
+		Play.Do("press GarageMenu/Panel/AddFunds");
+		Play.Do("press AddFundsDialog/Ads");
+		Play.Notified("500 added!");
 		Play.Open("GarageMenu/Panel/Vehicles", "Vehicles");
 		Play.Open("Vehicles/Panel/Back", "GarageMenu");
 
 		Play.Restart();
 		Assert.Null(GameObject.Find("Messages/Box"));
 		Assert.True(Play.Data.GetVehicle(1).Owned);
+		Play.Open("Welcome/Panel/Next", "GarageMenu");
+		Assert.Equal("金钱500", Play.Show("GarageMenu/Panel/Funds"));
+		Play.Do("press GarageMenu/Panel/AddFunds");
+		Play.Do("press AddFundsDialog/Ads");
+		Play.Notified("500 added!");
+		Assert.Equal(1000, Play.Local.Funds);
 	}
 
 	[Fact]
@@ -133,7 +142,12 @@ public class MenuTests
 		Play.Notified("500 added!");
 		Assert.Equal("金钱500", Play.Show("GarageMenu/Panel/Funds"));
 
-		for (int i = 0; i < 2000 && GameObject.Find("Offers/OfferFunds") == null; i++) Play.Frames(1);
+		// An offer left alone expires, and a later one is shown.
+		System.Func<bool> offered = () => GameObject.Find("Offers/OfferFunds") != null || GameObject.Find("Offers/OfferWash") != null;
+		Play.Until(offered, "an offer", 2000);
+		Play.Until(() => !offered(), "the offer expires", 2000);
+		Play.Until(offered, "a later offer", 2400);
+		Play.Until(() => GameObject.Find("Offers/OfferFunds") != null, "the funds offer", 20000);
 		Play.Do("press Offers/OfferFunds");
 		Play.Do("press Offer/Ok");
 		for (int i = 0; i < 300 && Play.Local.Funds == 500; i++) Play.Frames(1);

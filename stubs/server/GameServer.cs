@@ -1,7 +1,8 @@
 // Stand-in for the game's server: an HTTP server on 127.0.0.1 keeping a ledger per profile id
 // (funds, fires per vehicle and in total, owned items, vehicles and store products, the ad token,
-// the stats serial and the last save). Every reply is worked out from the request and the ledger;
-// prices, fires and the ad value come from the game's own catalogue (Catalogue).
+// the stats serial and the last save), in a file that a later start reads back. Every reply is
+// worked out from the request and the ledger; prices, fires and the ad value come from the game's
+// own catalogue (Catalogue).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +44,8 @@ namespace FesServer
 		static readonly DateTime Epoch = new DateTime(2017, 11, 1);
 		readonly Catalogue _cat;
 		readonly Dictionary<string, Ledger> _ledgers = new Dictionary<string, Ledger>();
+		static readonly JsonSerializerOptions FileOptions = new JsonSerializerOptions { IncludeFields = true };
+		string _file;
 		HttpListener _listener;
 
 		public GameServer(Catalogue catalogue) { _cat = catalogue; }
@@ -59,6 +62,18 @@ namespace FesServer
 					_ledgers[id] = l;
 				}
 				return l;
+			}
+		}
+
+		/// <summary>Keeps the ledgers in the file from now on, starting from what it holds.</summary>
+		public void Open(string file)
+		{
+			lock (_ledgers)
+			{
+				_file = file;
+				_ledgers.Clear();
+				if (File.Exists(file))
+					foreach (var p in JsonSerializer.Deserialize<Dictionary<string, Ledger>>(File.ReadAllText(file), FileOptions)) _ledgers[p.Key] = p.Value;
 			}
 		}
 
@@ -94,7 +109,11 @@ namespace FesServer
 				try
 				{
 					JsonElement args = JsonDocument.Parse(string.IsNullOrEmpty(body) ? "{}" : body).RootElement;
-					lock (_ledgers) reply = Handle(ctx.Request.Url.AbsolutePath, args);
+					lock (_ledgers)
+					{
+						reply = Handle(ctx.Request.Url.AbsolutePath, args);
+						if (_file != null) File.WriteAllText(_file, JsonSerializer.Serialize(_ledgers, FileOptions));
+					}
 				}
 				catch (Exception e)
 				{
@@ -173,7 +192,8 @@ namespace FesServer
 				case "/pay/":
 				{
 					string token = Str(a, "token") ?? "";
-					if (l.Token != "" && token != l.Token) return Error("errToken");
+					// An empty token is a new sign-in; only a wrong one is refused.
+					if (token != "" && token != l.Token) return Error("errToken");
 					if (path == "/pay/")
 					{
 						int amount = Int(a, "amount");
