@@ -49,7 +49,7 @@ public static class Prefabs
 		B.Add<GameDataProperties>(root);
 		Transform vehicles = B.Obj("Vehicles", root.transform).transform;
 		Vehicle(vehicles, 1, "消防车", 0, 0, 1f);
-		Vehicle(vehicles, 2, "重型消防车", 20000, 10, 1.4f);
+		Vehicle(vehicles, 2, "重型消防车", 3000, 2, 1.4f);
 
 		Transform mods = B.Obj("DepotMods", root.transform).transform;
 		DepotProperties stove = Part<DepotProperties>(mods, 9001, "炉子", 1000, 0);
@@ -130,6 +130,8 @@ public static class Prefabs
 		vim.ExteriorObjects = new[] { B.Obj("Mirrors", go.transform) };
 		vim.InteriorObjects = new[] { B.Obj("Cabin", go.transform) };
 		WorldPrefabs.Equip(go, vim);
+		Transform wheels = B.Obj("Wheels", go.transform).transform;
+		vim.WheelModels = new[] { B.Obj("标准轮", wheels), B.Obj("越野轮", wheels, false) };
 		Transform acc = B.Obj("Accessories", go.transform).transform;
 		var list = new List<AccessoryProperties>();
 		string[] names = { "杂物", "警灯", "排气管", "保险杠", "遮阳板" };

@@ -13,6 +13,12 @@ public class DepotSheet : SSMenuSheet {
   public LCDFurnace FurnaceInfo;
 
   public UIButton BurnerBtn;
+
+  /// <summary>The depot shows the owned mods from the start of the menu.</summary>
+  public override void Initialize(MenuSheetManager mgr, APIManager api, LocalPlayer local, GameDataProperties gd) {
+    base.Initialize(mgr, api, local, gd);
+    DepConf.SetProperties(gd.DepotMods);
+  }
     
   public override void ActivateSheet() {
     base.ActivateSheet(); // Always call when overriding!

@@ -9,6 +9,8 @@ using System.Collections.Generic;
 public class VehicleInputManager : MonoBehaviour
 {
 	public AccessoryProperties[] Accessories;
+	/// <summary>The models of the wheels, in the order of the vehicle's Wheels.</summary>
+	public GameObject[] WheelModels;
 	public GameObject[] ExteriorObjects;
 	public GameObject[] InteriorObjects;
 	public Material BodyMaterial;
@@ -68,7 +70,6 @@ public class VehicleInputManager : MonoBehaviour
 		SetProperties(vp, true);
 		_drive = GetComponent<Drivetrain>();
 		_drive.automatic = gearbox == (int)GearboxType.eAutomatic;
-		_drive.fuelPerSecond = vp.Engine.FuelConsumption / 3600f;
 		_drive.fuelTanks[0].currentFuel = Mathf.Min(vp.Fuel, _drive.fuelTanks[0].tankCapacity);
 		_fuelStart = _drive.fuelTanks[0].currentFuel;
 		_capacity = vp.WaterCapacity;
@@ -301,9 +302,17 @@ public class VehicleInputManager : MonoBehaviour
 		SSTools.CopyMaterial(BodyMaterial, p.Mat);
 	}
 
+	/// <summary>Shows the model of the wheel with the id.</summary>
+	public void SetWheel(VehicleProperties vp, int id)
+	{
+		for (int i = 0; i < WheelModels.Length; i++)
+			WheelModels[i].SetActive(vp.Wheels[i].ID == id);
+	}
+
 	/// <summary>
 	/// Fits what the player chose for this vehicle: paint (the custom paint in its colour), the
-	/// accessories, the dirt, and the enabled upgrades' gearbox and fuel tank.
+	/// accessories, the wheel, the dirt, and the engine with the enabled upgrades' power and fuel
+	/// consumption, their gearbox and fuel tank.
 	/// </summary>
 	public void SetProperties(VehicleProperties vp, bool driving)
 	{
@@ -312,18 +321,25 @@ public class VehicleInputManager : MonoBehaviour
 		SetPaint(paint);
 		foreach (AccessoryProperties a in Accessories)
 			a.Show(a.ID == vp.GetAccessory(a.Type));
+		SetWheel(vp, vp.ActiveWheel);
 		Dirt = vp.Dirt;
 
 		Drivetrain dt = GetComponent<Drivetrain>();
+		int power, rpm;
+		Ralrevia.EngineData.GetMaxPower(vp.GetTorqueCurve(), out power, out rpm);
+		dt.maxPower = power;
+		float consumption = vp.Engine.FuelConsumption;
 		if (_baseGears == null) _baseGears = dt.gearRatios;
 		dt.gearRatios = _baseGears;
 		float tank = vp.Tank;
 		foreach (UpgradeProperties u in vp.Upgrades)
 		{
 			if (!vp.IsUpgradeEnabled(u)) continue;
+			if (u.Engine != null) consumption += u.Engine.FuelConsumption;
 			if (u.Gearbox != null) dt.gearRatios = u.Gearbox.Gears;
 			tank += u.FuelTank;
 		}
+		dt.fuelPerSecond = consumption / 3600f;
 		if (dt.fuelTanks.Length > 0) dt.fuelTanks[0].tankCapacity = tank;
 	}
 

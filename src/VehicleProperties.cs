@@ -70,6 +70,13 @@ public class VehicleProperties : MonoBehaviour
 		return null;
 	}
 
+	public WheelProperties GetWheel(int id)
+	{
+		foreach (WheelProperties p in Wheels)
+			if (p.ID == id) return p;
+		return null;
+	}
+
 	public PumpProperties GetPump(int id)
 	{
 		foreach (PumpProperties p in Pumps)

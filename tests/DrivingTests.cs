@@ -24,6 +24,17 @@ public class DrivingTests
 	}
 
 	[Fact]
+	public void AnEnabledTurboBurnsItsFuelConsumptionOnTheRoad()
+	{
+		Play.ToWorld(beforeDriving: () => Play.Local.AddItem(1022));
+		Play.Do("hold Buttons/Accel on");
+		Play.Frames(150);
+		// 20 l/h of the engine and 3 of the turbo, for five seconds at full throttle (the tank's
+		// float loses a few percent).
+		Assert.InRange(Play.Vim.GetFuelConsumed(), 21.5f / 3600f * 5f, 24.5f / 3600f * 5f);
+	}
+
+	[Fact]
 	public void AManualGearboxChosenInTheOptionsStaysInItsGear()
 	{
 		Play.ToWorld(beforeDriving: () => Play.Local.Gearbox = GearboxType.eManual);

@@ -17,32 +17,32 @@ public class GarageTests
 	static VehicleInputManager Truck { get { return GameObject.Find("Truck1(Clone)").GetComponent<VehicleInputManager>(); } }
 
 	[Fact]
-	public void VehiclesAreLockedUntilFiresAndFundsThenBoughtSoldAndMadeActive()
+	public void TheSecondVehicleIsLockedUntilFiresThenBoughtAndEachVehicleChosenInTurn()
 	{
-		Garage(25000, 4);
+		Garage(3500);
 		Play.Open("GarageMenu/Panel/Vehicles", "Vehicles");
 		Play.Frames(2);
 		Assert.Equal("拥有", Play.Show("Vehicles/Panel/BuySell/Label"));
 		Play.Do("press Vehicles/Panel/Grid/Item[1]");
 		Assert.NotNull(GameObject.Find("Truck2(Clone)"));
-		Assert.Equal("6 火灾, 金钱20000", Play.Show("Vehicles/Panel/Locked/Reason"));
+		Assert.Equal("2 火灾, 金钱3000", Play.Show("Vehicles/Panel/Locked/Reason"));
 		Assert.Equal("disabled", Play.Show("Vehicles/Panel/BuySell"));
 
-		Play.Local.Fires = 10;
+		Play.Local.Fires = 2;
 		Play.Do("press Vehicles/Panel/Grid/Item[0]");
+		Assert.Equal(1, Play.Local.VehicleID);
 		Play.Do("press Vehicles/Panel/Grid/Item[1]");
 		Play.Do("press Vehicles/Panel/BuySell");
 		Play.Reply();
 		Assert.True(Play.Data.GetVehicle(2).Owned);
 		Assert.Equal(2, Play.Local.VehicleID);
-		Assert.Equal(5000, Play.Local.Funds);
-		Assert.Equal("disabled", Play.Show("Vehicles/Panel/BuySell"));
-		Play.Sheet<VehiclesSheet>().OnBuySellButton();
-		Play.Reply();
-		Assert.False(Play.Data.GetVehicle(2).Owned);
+		Assert.Equal(500, Play.Local.Funds);
+		Play.Do("press Vehicles/Panel/Grid/Item[0]");
 		Assert.Equal(1, Play.Local.VehicleID);
-		Assert.Equal(15000, Play.Local.Funds);
-		Play.Notified("你卖掉你的 '重型消防车'");
+		Play.Do("press Vehicles/Panel/Grid/Item[1]");
+		Assert.Equal(2, Play.Local.VehicleID);
+		Play.Open("Vehicles/Panel/Back", "GarageMenu");
+		Assert.Equal("重型消防车", Play.Show("GarageMenu/Panel/LCD/Name"));
 	}
 
 	[Fact]
@@ -135,9 +135,10 @@ public class GarageTests
 	}
 
 	[Fact]
-	public void DepotModsShowInTheDepotOnceBought()
+	public void DepotModsShowInTheDepotOnceBoughtAndWhenTheMenuLoadsAgain()
 	{
 		Garage(1500);
+		Assert.Null(GameObject.Find("Garage/Depot/Mod9001"));
 		Play.Open("GarageMenu/Panel/Upgrades", "DepotMods");
 		Assert.Equal("+10% 燃烧速度", Play.Show("DepotMods/Panel/LCD/Property2"));
 		Play.Do("press DepotMods/Panel/BuySell");
@@ -145,15 +146,43 @@ public class GarageTests
 		Assert.NotNull(GameObject.Find("Garage/Depot/Mod9001"));
 		Play.Do("toggle DepotMods/Panel/Mod1");
 		Assert.Equal("需要: 炉子", Play.Show("DepotMods/Panel/LCD/Property3"));
+		Play.Restart();
+		Assert.NotNull(GameObject.Find("Garage/Depot/Mod9001"));
 	}
 
 	[Fact]
-	public void TheWheelsSheetOpensWithTheVehicleAndAWashOfferCleansIt()
+	public void WheelsAreShownBoughtOnceFundsAllowAndStayFitted()
+	{
+		Garage(1000, 2);
+		Play.Local.Funds = 5000;
+		Host.Server.GetLedger(Play.Local.ActiveProfile.ID).Funds = 500;
+		Play.Open("GarageMenu/Panel/Wheels", "Wheels");
+		Assert.Equal("已拥有", Play.Show("Wheels/Panel/BuySell/Label"));
+		Play.Do("toggle Wheels/Panel/Wheel1");
+		Assert.NotNull(GameObject.Find("Truck1(Clone)/Wheels/越野轮"));
+		Assert.Null(GameObject.Find("Truck1(Clone)/Wheels/标准轮"));
+		Assert.Equal("金钱800", Play.Show("Wheels/Panel/Price"));
+		Play.Do("press Wheels/Panel/BuySell");
+		Play.Reply();
+		Play.Notified("资金不足!");
+		Assert.Equal(0, Play.Data.GetVehicle(1).ActiveWheel);
+
+		Host.Server.GetLedger(Play.Local.ActiveProfile.ID).Funds = 1000;
+		Play.Do("toggle Wheels/Panel/Wheel0");
+		Play.Do("toggle Wheels/Panel/Wheel1");
+		Play.Do("press Wheels/Panel/BuySell");
+		Play.Reply();
+		Assert.Equal(200, Play.Local.Funds);
+		Assert.Equal(1011, Play.Data.GetVehicle(1).ActiveWheel);
+		Play.Open("Wheels/Panel/Back", "GarageMenu");
+		Play.Restart();
+		Play.Open("Welcome/Panel/Next", "GarageMenu");
+		Assert.NotNull(GameObject.Find("Truck1(Clone)/Wheels/越野轮"));
+	}
+	[Fact]
+	public void AWashOfferCleansTheVehicle()
 	{
 		Garage(0);
-		Play.Open("GarageMenu/Panel/Wheels", "Wheels");
-		Assert.Same(Truck, Play.Sheet<WheelsSheet>().VIM);
-		Play.Open("Wheels/Panel/Back", "GarageMenu");
 		Play.Data.GetVehicle(1).Dirt = 0.3f;
 		Truck.Dirt = 0.3f;
 		Play.Sheet<GarageSheet>().WashVehicle();

@@ -140,6 +140,13 @@ public static class GarageSheets
 		depot.FurnaceInfo = Lcd<LCDFurnace>(p, "LCD");
 		depot.BurnerBtn = B.Button(p, "Burner", null, null);
 
+		p = MenuScene.Panel(wheels);
+		wheels.WheelMods = Mods(p, "Wheel", wheels, "OnWheelSelected", 13, 2);
+		wheels.ItemPrice = B.Label(p, "Price");
+		wheels.BuySellBtn = BuySell(p, wheels);
+		wheels.OwnedColor = Centered;
+		wheels.DefaultColor = Default;
+
 		p = MenuScene.Panel(accessories);
 		accessories.Accessory = accessory;
 		string[] types = { "Misc", "Beacons", "Exhaust", "Bullbar", "Sunshade" };

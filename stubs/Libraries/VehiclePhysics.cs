@@ -1,6 +1,7 @@
 // Stand-in for the vehicle physics library: the drivetrain as a plain kinematic model (throttle
-// pushes with the gear's ratio up to the gear's top speed, brakes and rolling drag slow down, the
-// steering turns with speed, the engine burns fuel from the first tank), and the axles' springs.
+// pushes with the gear's ratio, as far as the engine's power can at the speed, up to the gear's top
+// speed, brakes and rolling drag slow down, the steering turns with speed, the engine burns fuel
+// from the first tank), and the axles' springs.
 using UnityEngine;
 
 public class FuelTank : MonoBehaviour
@@ -28,6 +29,8 @@ public class Drivetrain : MonoBehaviour
 	public float acceleration = 1.2f;
 	public float topSpeedTopGear = 30f;
 	public float turnRate = 30f;
+	/// <summary>Peak engine power in horsepower; it pushes the body's mass (the Rigidbody's).</summary>
+	public float maxPower = 300f;
 	/// <summary>Litres per second at full throttle.</summary>
 	public float fuelPerSecond = 0.01f;
 	/// <summary>Speed in metres per second.</summary>
@@ -43,6 +46,7 @@ public class Drivetrain : MonoBehaviour
 		float dt = Time.deltaTime;
 		bool fuel = fuelTanks.Length == 0 || fuelTanks[0].currentFuel > 0f;
 		float push = fuel && gearRatios[gear] != 0f ? throttle * acceleration * Mathf.Abs(gearRatios[gear]) : 0f;
+		push = Mathf.Min(push, maxPower * 745.7f / (GetComponent<Rigidbody>().mass * Mathf.Max(velo, 1f)));
 		if (velo >= TopSpeed(gear)) push = 0f;
 		velo += push * dt;
 		velo = Mathf.MoveTowards(velo, 0f, (brake * 8f + handbrake * 12f + 0.3f) * dt);
