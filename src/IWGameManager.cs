@@ -1553,11 +1553,11 @@ public class IWGameManager : CarGameManager
     FireObjectData fod = null;
     int catct = 0;
     // Draws random fires of the category until one is available. The counter caps this at 100
-    // draws; at the cap the last draw is returned even if it is unavailable.
+    // draws; at the cap null is returned.
     do
     {
       catct++;
-      if (catct > 100) break;
+      if (catct > 100) return null;
       fod = GameData.GetFireObjectData(cat);
     } while (fod != null && !fod.IsAvailable());
     return fod;

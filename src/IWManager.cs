@@ -209,6 +209,8 @@ public class IWManager : MonoBehaviour
 	/// <summary>The player is in a new cell: stream the cells around it and follow the route.</summary>
 	public void UpdatePlayerCell(IWCell cell, TrafficWaypoint waypoint)
 	{
+		IWCell left = _playerCell;
+		if (left != null && left != cell) left.HideDirectionArrow();
 		_playerCell = cell;
 		for (int x = cell.X - ViewDistance; x <= cell.X + ViewDistance; x++)
 			for (int y = cell.Y - ViewDistance; y <= cell.Y + ViewDistance; y++)
@@ -219,16 +221,29 @@ public class IWManager : MonoBehaviour
 		foreach (IWCellData cd in _cells.Values)
 			if (cd.cell != null && !InView(cd)) ReleaseCell(cd.cell);
 		if (OnCellChanged != null) OnCellChanged(new object[] { cell, waypoint });
-		if (_route != null) FollowRoute(cell);
+		if (_route != null) FollowRoute(cell, left);
 	}
 
-	void FollowRoute(IWCell cell)
+	/// <summary>The side of the cell that touches the cell left, or 0 when they don't touch.</summary>
+	static IWDirection EntrySide(IWCell cell, IWCell left)
+	{
+		if (left == null) return 0;
+		foreach (IWDirection side in Sides)
+		{
+			int x = cell.X, y = cell.Y;
+			Step(side, ref x, ref y);
+			if (x == left.X && y == left.Y) return side;
+		}
+		return 0;
+	}
+
+	void FollowRoute(IWCell cell, IWCell left)
 	{
 		int i = _route.path.FindIndex(p => p.x == cell.X && p.y == cell.Y);
 		if (i < _route.pathidx)
 		{
 			IWRoutePoint last = _route.path[_route.path.Count - 1];
-			IWRouteData again = FindRoute(cell, 0, last.x, last.y, _route.access, _route.type);
+			IWRouteData again = FindRoute(cell, EntrySide(cell, left), last.x, last.y, _route.access, _route.type);
 			if (again == null) return;
 			again.target = _route.target;
 			_route = again;

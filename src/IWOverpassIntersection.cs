@@ -72,13 +72,12 @@ public class IWOverpassIntersection : IWCell
 		if (cellentry == IWDirection.IWWest && cellexit == IWDirection.IWEast && IsExit(IWDirection.IWNorth))
 			go = ArrowStraightL;
 
-		// The new arrow is enabled before the old one is hidden, so if both are the same object it
-		// ends up hidden.
+		// The old arrow is hidden before the new one is shown, so the same arrow stays shown.
 		if (go != null)
 		{
-			go.SetActive(true);
 			if (_activeDirectionArrow)
 				_activeDirectionArrow.SetActive(false);
+			go.SetActive(true);
 			_activeDirectionArrow = go;
 		}
 	}

@@ -186,6 +186,10 @@ public class VehicleInputManager : MonoBehaviour
 			_cams[i].enabled = i == _cam;
 			Script(_cams[i]).enabled = i == _cam;
 		}
+		CameraSmoothFollow chase = _cams[_cam].GetComponent<CameraSmoothFollow>();
+		if (chase) chase.Reset();
+		CameraTopFollow top = _cams[_cam].GetComponent<CameraTopFollow>();
+		if (top) top.Reset();
 		Beacons.SetFirstPersonCamera(_cam == 0);
 	}
 

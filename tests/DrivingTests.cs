@@ -54,6 +54,9 @@ public class DrivingTests
 		Assert.True(Camera.main.enabled);
 		Assert.False(Play.Vim.DriverCamera.enabled);
 		Play.Do("press HUD/CameraPanel/DriverCamera");
+		Play.Do("hold Buttons/Accel on");
+		Play.Frames(60);
+		Assert.True(Play.Vim.TopCamera.transform.localPosition.y > 30f, "the top camera rises with the speed");
 		Play.Do("press HUD/CameraPanel/DriverCamera");
 		Assert.Equal("1", Play.Show("HUD/CameraPanel/DriverCamera/Label"));
 		Assert.True(Play.Vim.DriverCamera.enabled);

@@ -42,6 +42,20 @@ public class FireTests
 		Assert.True(far.IsAvailable());
 	}
 
+	[Fact]
+	public void WhenNoFireOfACategoryIsFreeThePoolStaysBelowFour()
+	{
+		Play.ToWorld();
+		foreach (int nr in new[] { 201, 202 })
+		{
+			Active.Remove(nr);
+			Play.Data.GetFireObjectDataNum(nr).ResetTime = SSTools.Seconds() + 1000;
+		}
+		Play.Frames(35);
+		Assert.Equal(3, Active.Count);
+		Assert.Contains(356, Active.Keys);
+	}
+
 	static IWFire FireAt356()
 	{
 		Play.Place(2, 2, 20, 20);

@@ -117,7 +117,7 @@ public class StopsTests
 	}
 
 	[Fact]
-	public void QuitNoResumesAndTheDepotSavesAndReturnsToTheMenu()
+	public void QuitNoResumesQuitGameSavesAndEndsAndTheDepotReturnsToTheMenu()
 	{
 		Play.ToWorld();
 		Play.Do("key Escape");
@@ -132,8 +132,15 @@ public class StopsTests
 		Runtime.Broadcast("OnApplicationPause", true);
 		Assert.NotNull(GameObject.Find("HUD/QuitConfirm"));
 		Play.Do("press HUD/QuitConfirm/No");
+		Play.Do("hold Buttons/Accel on");
+		Play.Frames(60);
+		Play.Do("key Escape");
+		float fuel = Play.Vim.GetFuelLevel();
+		Play.Do("press HUD/QuitConfirm/QuitGame");
+		Play.Until(() => Host.Quit, "quitting from the world ends the program");
 		Play.Restart();
 		Assert.True(Play.Data.GetVehicle(1).State.Contains("x"));
+		Assert.Equal(fuel, Play.Data.GetVehicle(1).Fuel);
 
 		Play.Drive();
 		Play.Place(0, 0, -20, -20);

@@ -60,6 +60,11 @@ public class WorldTests
 		TrafficWaypoint here = IWPlayer.Instance.Waypoint;
 		Assert.Equal(5, iw.FindRouteToCell(2, 2, IWDirection.IWNorth | IWDirection.IWSouth | IWDirection.IWEast | IWDirection.IWWest, here, IWDestinationType.IWDestination1, false).path.Count);
 		Assert.Null(iw.FindRouteToCell(0, 3, IWDirection.IWNorth, here, IWDestinationType.IWDestination1, false));
+		foreach (int nr in new[] { 101, 102, 103, 201, 202, 356, 401, 402, 403 })
+		{
+			FireObjectData f = Play.Data.GetFireObjectDataNum(nr);
+			Assert.NotNull(iw.FindRouteToCell(f.X, f.Y, f.AccessFrom, here, IWDestinationType.IWDestination1, false));
+		}
 		IWManager.IWRouteData east = iw.FindRouteToCell(0, 2, IWDirection.IWEast, here, IWDestinationType.IWDestination1, true);
 		Assert.Equal(5, east.path.Count);
 		Assert.Equal(IWDirection.IWEast, east.path[4].entry);
@@ -80,6 +85,24 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void TheOverpassArrowStaysWhenShownAgainAndADetourIsGuidedFromItsEntry()
+	{
+		Play.ToWorld();
+		Play.Place(2, 3, 0, -50);
+		Play.Place(2, 2, 0, 50);
+		for (int i = 0; i < 2; i++)
+		{
+			Play.Do("press HUD/GPS");
+			Play.Do("press HUD/GPSDialog/Fuel");
+			Assert.Equal("1千米", Play.Show("HUD/RouteDistance"));
+			Assert.NotNull(GameObject.Find("Cell 2_2/StraightL"));
+		}
+		Play.Place(1, 2, 50, 0);
+		Assert.Null(GameObject.Find("Cell 2_2/StraightL"));
+		Assert.NotNull(GameObject.Find("Cell 1_2/UTurn"));
+	}
+
+	[Fact]
 	public void TheMinimapIsRenderedOnceAndRenderedAgainForANewLevelVersion()
 	{
 		int renders = 0;
@@ -88,7 +111,7 @@ public class WorldTests
 		try
 		{
 			Play.ToWorld();
-			Assert.Equal(16, renders);
+			Assert.Equal(18, renders);
 			Assert.Single(UnifiedIO.Directory.EnumerateFiles("", null, System.IO.SearchOption.TopDirectoryOnly), "world0_0-1.jpg");
 			Play.Do("press HUD/MinimapBtn");
 			Assert.True(IWMinimap.Instance.IsVisible());
@@ -108,7 +131,7 @@ public class WorldTests
 			Resources.Folder = folder;
 			Play.Restart();
 			Play.Drive();
-			Assert.Equal(16, renders);
+			Assert.Equal(18, renders);
 			Assert.Single(UnifiedIO.Directory.EnumerateFiles("", null, System.IO.SearchOption.TopDirectoryOnly), "world0_0-2.jpg");
 		}
 		finally

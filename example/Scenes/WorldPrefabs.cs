@@ -151,7 +151,7 @@ public static class WorldPrefabs
 		B.Add<CameraFreeView>(vim.DriverCamera.gameObject, c => c.enabled = false);
 		vim.TopCamera = B.Child<Camera>(cams, "Top");
 		vim.TopCamera.transform.localPosition = new Vector3(0, 30, 0);
-		B.Add<CameraTopFollow>(vim.TopCamera.gameObject, c => c.enabled = false);
+		B.Add<CameraTopFollow>(vim.TopCamera.gameObject, c => { c.enabled = false; c.ZoomAmount = 20; c.MoveAmount = -10; });
 		vim.DriverCamera.enabled = vim.TopCamera.enabled = false;
 		vim.Headlights = new[] { B.Obj("HeadlightL", truck.transform, false), B.Obj("HeadlightR", truck.transform, false) };
 		vim.HighBeams = B.Obj("HighBeams", truck.transform, false);

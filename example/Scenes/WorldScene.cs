@@ -43,6 +43,7 @@ public static class WorldScene
 			g.Notification = B.Child<SSNotification>(ui, "Notification", n => n.Text = B.Label(n.transform, "Text"));
 			g.Notification.Text.gameObject.SetActive(false);
 			g.PlayerInput = Inputs(ui);
+			B.Button(hud.QuitConfirm.transform, "QuitGame", g, "OnQuitApp", "退出游戏");
 		});
 	}
 
