@@ -200,6 +200,7 @@ public class AccessorySheet : SSMenuSheet
             var aID = SSTools.GetDictInt("itemid", r.Dict);
             var ap = FindAccessory(aID);
             if (ap) ap.Owned = true;
+            if (_type == AccessoryType.eBeacons) AchievementManager.Instance.SetProgress("beacons", true);
             // Fits and saves only if the bought item is still the one on display.
             if (_current == ap) {
                 _vehicle.SetAccessory(_type, _current.ID);

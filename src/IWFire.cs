@@ -92,6 +92,7 @@ public class IWFire : IWAsset
 	{
 		AchievementManager.Instance.AddProgress("water", Mathf.RoundToInt(_fod.WaterUsed));
 		if (_suppressant > 0f) AchievementManager.Instance.SetProgress("suppressant", true);
+		if (Extinguished && _suppressant >= _fod.WaterUsed) AchievementManager.Instance.SetProgress("all_suppressant", true);
 		if (_fps != null) _fps.gameObject.SetActive(false);
 		_ui = null;
 		_vim = null;

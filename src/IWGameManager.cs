@@ -592,6 +592,7 @@ public class IWGameManager : CarGameManager
       vp.Fuel = _vim.GetFuelLevel();
       // Stats.Distance is added to the mileage here, before the next session starts a new count.
       vp.Mileage += Stats.Distance;
+      AchievementManager.Instance.AddProgress("distance", Stats.Distance / 1000f);
       vp.Dirt = _vim.Dirt;
       vp.Water = _vim.Water;
       vp.Suppressant = _vim.Suppressant;

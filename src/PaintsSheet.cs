@@ -287,6 +287,7 @@ public class PaintsSheet : SSMenuSheet
                 // A custom colour becomes committed only after the server confirms payment.
                 _vehicle.CustomColor = _customNewColor;
                 _customPrevColor = _customNewColor;
+                AchievementManager.Instance.SetProgress("color", true);
             }
             // The reply may arrive after the player has moved to another paint. In that case only
             // ownership and funds change.

@@ -200,6 +200,7 @@ public class VehiclesSheet : SSMenuSheet
 			vp.Owned = true;
 			// A newly bought vehicle starts with a full tank.
 			vp.Fuel = vp.Tank;
+			AchievementManager.Instance.SetProgress("vehicles", System.Array.FindAll(_data.Vehicles, v => v.Owned).Length);
 			//# check if this vehicle has been selected
 			if (_current == vp)
 			{
