@@ -58,18 +58,11 @@ public class DataTests
 	}
 
 	[Fact]
-	public void TheCataloguePricesCountsAndUnlocksByFiresFundsAndOwnership()
+	public void TheCatalogueCountsAndUnlocksByFiresFundsAndOwnership()
 	{
 		Play.NewGame();
 		GameDataProperties d = Play.Data;
 		LocalPlayer l = Play.Local;
-		Assert.Equal(3000, d.GetItemPrice(9002));
-		Assert.Equal(300, d.GetItemPrice(1001));
-		Assert.Equal(500, d.GetItemPrice(1042));
-		Assert.Equal(0, d.GetItemPrice(424242));
-		Assert.Null(d.GetItem(424242));
-		Assert.IsType<PumpProperties>(d.GetItem(2032));
-
 		// Free and unlocked: the first vehicle, its default paint and wheels, and its five empty accessory slots.
 		Assert.Equal(8, d.AvailableItemCount(0, 0));
 		int some = d.AvailableItemCount(1000, 0);

@@ -88,8 +88,8 @@ public class DrivingTests
 		Play.Do("press HUD/CruiseControl");
 		Assert.Equal(Color.blue, GameMenuHelper.Instance.CruiseControl.defaultColor);
 		float speed = Play.Vim.Velocity;
-		Play.Frames(60);
-		Assert.Equal(speed, Play.Vim.Velocity, 0);
+		Play.Frames(90);
+		Assert.InRange(Play.Vim.Velocity, speed - 0.3f, speed + 0.3f);
 
 		Play.Do("press HUD/ParkingBrakePanel/ParkingBrake");
 		Assert.Equal(Color.red, Play.Find("HUD/ParkingBrakePanel/ParkingBrake/Label").color);

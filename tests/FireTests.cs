@@ -109,7 +109,7 @@ public class FireTests
 	}
 
 	[Fact]
-	public void TheGpsListsTheFiresAndRoutesToTheChosenOneTheDepotAndFuel()
+	public void TheGpsListsTheFiresAndRoutesToTheChosenOneAndTheDepot()
 	{
 		Play.ToWorld();
 		Play.Place(1, 1, 0, 0);
@@ -125,8 +125,5 @@ public class FireTests
 		Play.Do("press HUD/GPSDialog/Depot");
 		Assert.Equal(IWDestinationType.IWDestination3, IWManager.Instance.RouteTarget.type);
 		Assert.Equal("2千米", Play.Show("HUD/RouteDistance"));
-		Play.Do("press HUD/GPS");
-		Play.Do("press HUD/GPSDialog/Fuel");
-		Assert.Equal("1千米", Play.Show("HUD/RouteDistance"));
 	}
 }

@@ -220,14 +220,4 @@ public class GarageTests
 		Play.Open("Welcome/Panel/Next", "GarageMenu");
 		Assert.NotNull(GameObject.Find("Truck1(Clone)/Wheels/越野轮"));
 	}
-	[Fact]
-	public void AWashOfferCleansTheVehicle()
-	{
-		Garage(0);
-		Play.Data.GetVehicle(1).Dirt = 0.3f;
-		Truck.Dirt = 0.3f;
-		Play.Sheet<GarageSheet>().WashVehicle();
-		Assert.Equal(1f, Truck.Dirt);
-		Assert.Equal(1f, Play.Data.GetVehicle(1).Dirt);
-	}
 }

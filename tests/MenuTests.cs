@@ -132,9 +132,10 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void WatchingAnAdAndTakingAnOfferPay()
+	public void WatchingAnAdAndTakingOffersPayAndWash()
 	{
 		Play.NewGame();
+		Play.Data.GetVehicle(1).Dirt = 0.05f;
 		Play.Open("Welcome/Panel/Next", "GarageMenu");
 		Play.Do("press GarageMenu/Panel/AddFunds");
 		Assert.Equal("观看视频 $500!", Play.Show("AddFundsDialog/Ads/Label"));
@@ -153,6 +154,12 @@ public class MenuTests
 		for (int i = 0; i < 300 && Play.Local.Funds == 500; i++) Play.Frames(1);
 		Assert.Equal(1000, Play.Local.Funds);
 		Assert.Null(GameObject.Find("Offers/OfferFunds"));
+
+		Play.Until(() => GameObject.Find("Offers/OfferWash") != null, "the wash offer", 20000);
+		Play.Do("press Offers/OfferWash");
+		Play.Do("press Offer/Ok");
+		Play.Until(() => Play.Data.GetVehicle(1).Dirt == 1f, "the wash offer cleans the truck");
+		Assert.Equal(1f, GameObject.Find("Truck1(Clone)").GetComponent<VehicleInputManager>().Dirt);
 	}
 
 	[Fact]

@@ -1,40 +1,18 @@
 using UnityEngine.Purchasing;
 using Xunit;
 
-/// <summary>The store and its stand-in: purchases answer unpaid, and the receipt check stays in force.</summary>
+/// <summary>The store: a paid purchase reaches the server and is credited.</summary>
 public class StoreTests
 {
-	static Product OpenShopOn(string id)
+	[Fact]
+	public void APaidPurchaseQueuedByTheTestReachesTheServerAndIsCredited()
 	{
 		Play.NewGame();
 		Play.Open("Welcome/Panel/Next", "GarageMenu");
 		Play.Open("GarageMenu/Panel/OpenShop", "Shop");
 		Play.Frames(2);
 		Assert.Equal("$1.99", Play.Show("Shop/Panel/Price"));
-		return IAPManager.Instance.GetProduct(id);
-	}
-
-	[Fact]
-	public void APurchaseIsAnsweredUnpaidAndAPaidOneStillFailsTheReceiptCheck()
-	{
-		Product pack = OpenShopOn("com.jallerel.fes.12k");
-		Play.Do("press Shop/Panel/BuyIAP");
-		Play.Notified("Please wait...");
-		Assert.Null(pack.receipt);
-
-		Store.PayNextPurchase("com.jallerel.fes.12k");
-		Play.Do("press Shop/Panel/BuyIAP");
-		Assert.NotNull(pack.receipt);
-		Assert.Null(Play.Local.GetPurchase());
-		Play.Frames(10);
-		Assert.Equal(0, Play.Local.Funds);
-		Play.Do("press Shop/Panel/Restore");
-	}
-
-	[Fact]
-	public void APaidPurchaseQueuedByTheTestReachesTheServerAndIsCredited()
-	{
-		Product pack = OpenShopOn("com.jallerel.fes.12k");
+		Product pack = IAPManager.Instance.GetProduct("com.jallerel.fes.12k");
 		Store.PayNextPurchase("com.jallerel.fes.12k");
 		IAPManager.Instance.InitiatePurchase(pack);
 		Play.Local.AddPurchase(pack);

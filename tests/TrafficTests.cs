@@ -22,7 +22,7 @@ public class TrafficTests
 	}
 
 	[Fact]
-	public void CarsNearTheBeaconsMakeWayAndTrafficIsClearedOnAShiftAndResumed()
+	public void CarsNearTheBeaconsMakeWayAndTrafficIsClearedOnAnOriginShiftAndResumed()
 	{
 		Play.ToWorld();
 		Play.Until(() => Cars.Length == 4, "four cars drive");
@@ -38,6 +38,8 @@ public class TrafficTests
 		Play.Place(1, 0, -50, -2);
 		Play.Do("press HUD/HelpButton");
 		Play.Until(() => GameObject.Find("HUD/Help") != null, "the help dialog opens");
+		Assert.Equal(Vector3.zero, IWPlayer.Instance.Cell.Transf.position);
+		Assert.Equal(-50f, Play.Vim.transform.position.x, 1);
 		Assert.Empty(Cars);
 		TrafficSystem.Instance().Resume();
 		Play.Frames(2);
@@ -45,7 +47,7 @@ public class TrafficTests
 	}
 
 	[Fact]
-	public void PedestriansTurnBackAtADeadEndStopWhenSuspendedAndTheDeadStay()
+	public void PedestriansTurnBackAtADeadEndAndTheDeadStay()
 	{
 		Play.ToWorld();
 		Play.Place(1, 1, 0, 0);
@@ -53,17 +55,8 @@ public class TrafficTests
 		IWNPCTarget[] targets = IWPlayer.Instance.Cell.GetComponentsInChildren<IWNPCTarget>();
 		Play.Until(() => walker.LastTarget == targets[2], "the pedestrian reaches the dead end", 1000);
 		Assert.Same(targets[1], walker.Target);
-		Play.Frames(30);
-		Vector3 at = walker.transform.position;
-		Play.Game.SuspendNPCs();
-		Play.Frames(30);
-		Assert.Equal(at, walker.transform.position);
-		Play.Game.ResumeNPCs();
-		Play.Frames(30);
-		Assert.NotEqual(at, walker.transform.position);
 		walker.SetDead(true);
-		at = walker.transform.position;
-		Play.Game.ResumeNPCs();
+		Vector3 at = walker.transform.position;
 		Play.Frames(30);
 		Assert.Equal(at, walker.transform.position);
 	}

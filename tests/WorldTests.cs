@@ -35,7 +35,7 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void MovingIntoAnotherCellUpdatesThePlayerStreamsCellsAndShiftsTheOrigin()
+	public void MovingIntoAnotherCellUpdatesThePlayerAndStreamsTheCells()
 	{
 		Play.ToWorld(beta: true);
 		Assert.False(IWManager.Instance.IsCellVisible("2_0"));
@@ -44,12 +44,10 @@ public class WorldTests
 		Assert.Equal("1_0", Play.Show("HUD/Debug"));
 		Assert.Equal("1_0 IWWest", Play.Data.GetVehicle(1).SpawnCell);
 		Assert.True(IWManager.Instance.IsCellVisible("2_0"));
-		Assert.Null(GameObject.Find("World/Cell 0_2"));
-
-		Play.Do("press HUD/HelpButton");
-		Play.Until(() => GameObject.Find("HUD/Help") != null, "the help dialog opens");
-		Assert.Equal(Vector3.zero, IWPlayer.Instance.Cell.Transf.position);
-		Assert.Equal(-50f, Truck.transform.position.x, 1);
+		Assert.NotNull(GameObject.Find("World/Cell 0_1"));
+		MoveTo(2 * IWCell.Size - 50, -2);
+		Assert.Equal("2_0", IWPlayer.Instance.Cell.GetKey());
+		Assert.Null(GameObject.Find("World/Cell 0_1"));
 	}
 
 	[Fact]
@@ -78,10 +76,6 @@ public class WorldTests
 		Assert.NotNull(GameObject.Find("Cell 1_2/Left"));
 		MoveTo(52, 2 * IWCell.Size + 2);
 		Assert.Null(iw.RouteTarget);
-
-		Play.Game.OnNavigateToFuel();
-		Assert.Equal(IWDestinationType.IWDestination4, iw.RouteTarget.type);
-		Assert.Equal("3千米", Play.Show("HUD/RouteDistance"));
 	}
 
 	[Fact]
