@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// A loaded cell of the world, 108 units square. Each side with a road has an entry and an exit
-/// waypoint; DirectionArrow points the player towards the side a route leaves by.
+/// waypoint; DirectionArrow points the player towards the side a route leaves by. A depot's or a
+/// fuel station's cell also has arrows into and out of the depot or station.
 /// </summary>
 public class IWCell : MonoBehaviour
 {
@@ -10,6 +11,8 @@ public class IWCell : MonoBehaviour
 
 	public TrafficWaypoint NorthEntry, NorthExit, EastEntry, EastExit, SouthEntry, SouthExit, WestEntry, WestExit;
 	public GameObject DirectionArrow;
+	public GameObject EntryArrow;
+	public GameObject ExitArrow;
 
 	protected GameObject _activeDirectionArrow;
 	IWCellData _data;
@@ -120,6 +123,14 @@ public class IWCell : MonoBehaviour
 	public virtual void ShowDirectionArrow(IWDirection cellentry, IWDirection cellexit)
 	{
 		PointArrow(DirectionArrow, cellexit);
+	}
+
+	/// <summary>Hides the route arrow and the arrows into and out of the depot or station.</summary>
+	public void ResetDirectionArrows()
+	{
+		HideDirectionArrow();
+		EntryArrow.SetActive(false);
+		ExitArrow.SetActive(false);
 	}
 
 	public void HideDirectionArrow()

@@ -82,7 +82,6 @@ public class IWClimate : MonoBehaviour
 
 	void UpdateSun()
 	{
-		if (Sun == null) return;
 		Sun.transform.localEulerAngles = new Vector3(_time * 360f - 90f, 30f, 0);
 		Sun.intensity = Night ? 0.1f : 1f;
 	}

@@ -4,15 +4,6 @@ using UnityEngine;
 public class IWFireDepotCell : IWCell
 {
 	public Transform Spawn;
-	public GameObject EntryArrow;
-	public GameObject ExitArrow;
-
-	public void ResetDirectionArrows()
-	{
-		HideDirectionArrow();
-		EntryArrow.SetActive(false);
-		ExitArrow.SetActive(false);
-	}
 
 	public void ShowDepotEntryDirection(IWDirection side)
 	{

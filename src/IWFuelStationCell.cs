@@ -1,18 +1,6 @@
-using UnityEngine;
-
 /// <summary>A fuel station's cell, with arrows into and out of the station.</summary>
 public class IWFuelStationCell : IWCell
 {
-	public GameObject EntryArrow;
-	public GameObject ExitArrow;
-
-	public void ResetDirectionArrows()
-	{
-		HideDirectionArrow();
-		EntryArrow.SetActive(false);
-		ExitArrow.SetActive(false);
-	}
-
 	public void ShowFuelEntryDirection(IWDirection side)
 	{
 		PointArrow(EntryArrow, side);

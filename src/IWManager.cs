@@ -45,11 +45,13 @@ public class IWManager : MonoBehaviour
 	IWCell _playerCell;
 	int _ox, _oy;
 	bool _loaded;
+	string _mapName;
+	int _levelVersion;
 
 	public static IWManager Instance { get { return _instance; } }
 	public Dictionary<string, IWCellData> Cells { get { return _cells; } }
-	public string MapName { get; private set; }
-	public int LevelVersion { get; private set; }
+	public string MapName { get { return _mapName; } }
+	public int LevelVersion { get { return _levelVersion; } }
 	public IWRouteData RouteTarget { get { return _route; } }
 
 	void Awake()
@@ -60,10 +62,10 @@ public class IWManager : MonoBehaviour
 	/// <summary>Reads the map, "Assets/Maps/NAME.json" being Resources/Maps/NAME.json.</summary>
 	public void LoadWorld(string path)
 	{
-		MapName = path.Substring(path.LastIndexOf('/') + 1);
+		_mapName = path.Substring(path.LastIndexOf('/') + 1);
 		TextAsset asset = Resources.Load("Maps/" + MapName.Substring(0, MapName.LastIndexOf('.'))) as TextAsset;
 		IDictionary map = MiniJSONSS.Json.Deserialize(asset.text) as IDictionary;
-		LevelVersion = SSTools.GetDictInt("version", map);
+		_levelVersion = SSTools.GetDictInt("version", map);
 		IDictionary cells = map["cells"] as IDictionary;
 		foreach (string key in cells.Keys)
 		{

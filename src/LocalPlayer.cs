@@ -24,42 +24,45 @@ public class LocalPlayer
 		return _instance;
 	}
 
-	public int Funds { get; set; }
-	public int Fires { get; set; }
-	public int VehicleID { get; set; } = 1;
-	public string Token { get; set; } = string.Empty;
-	public string Spawn { get; set; } = "0_0 East";
-	public int AdValue { get; set; } = 500;
-	public float Bonus { get; set; }
-	public int FuelPrice { get; set; } = 2;
+	public int Funds;
+	public int Fires;
+	public int VehicleID = 1;
+	public string Token = string.Empty;
+	public string Spawn = "0_0 East";
+	public int AdValue = 500;
+	public float Bonus;
+	public int FuelPrice = 2;
 
-	public float MusicVolume { get; set; } = 1f;
-	public float SoundFxVolume { get; set; } = 1f;
-	public float SSensitivity { get; set; } = 1f;
-	public InputMode InputMode { get; set; }
-	public Quality GameQuality { get; set; } = Quality.eHigh;
-	public GearboxType Gearbox { get; set; } = GearboxType.eNone;
-	public bool Traffic { get; set; } = true;
-	public int DayNightType { get; set; }
-	public int RainMode { get; set; }
-	public int ShadowMode { get; set; }
-	public int MirrorMode { get; set; }
-	public int DriveCam { get; set; }
-	public float DayLength { get; set; } = 1200f;
-	public float TimeOfDay { get; set; } = 0.4f;
-	public float TimeStart { get; set; }
+	public float MusicVolume = 1f;
+	public float SoundFxVolume = 1f;
+	public float SSensitivity = 1f;
+	public InputMode InputMode;
+	public Quality GameQuality = Quality.eHigh;
+	public GearboxType Gearbox = GearboxType.eNone;
+	public bool Traffic = true;
+	public int DayNightType;
+	public int RainMode;
+	public int ShadowMode;
+	public int MirrorMode;
+	public int DriveCam;
+	public float DayLength = 1200f;
+	public float TimeOfDay = 0.4f;
+	public float TimeStart;
 
 	/// <summary>Whether the server answered the last request; taken as true until one fails.</summary>
-	public bool Online { get; set; } = true;
-	public bool RealGameplay { get; set; }
-	public bool SaveGameLoaded { get; set; }
-	public bool ServerSaved { get; set; }
-	public bool ServiceInitializeCompleted { get; set; }
-	public bool Services { get; set; }
-	public bool LoadAdOnLevelLoad { get; set; }
+	public bool Online = true;
+	public bool RealGameplay;
+	public bool SaveGameLoaded;
+	public bool ServerSaved;
+	public bool ServiceInitializeCompleted;
+	public bool Services;
+	public bool LoadAdOnLevelLoad;
 
-	public AdsManager Ads { get; } = new AdsManager();
-	public Profile ActiveProfile { get; private set; } = Profile.Create();
+	AdsManager _ads = new AdsManager();
+	Profile _activeProfile = Profile.Create();
+
+	public AdsManager Ads { get { return _ads; } }
+	public Profile ActiveProfile { get { return _activeProfile; } }
 
 	List<int> _items = new List<int>();
 	List<string> _iaps = new List<string>();
@@ -147,7 +150,7 @@ public class LocalPlayer
 			TimeOfDay = SSTools.GetDictFloat("time", opt);
 
 			data.Data = save["data"];
-			ActiveProfile = Profile.Deserialize(save["profile"] as IDictionary);
+			_activeProfile = Profile.Deserialize(save["profile"] as IDictionary);
 			AchievementManager.Instance.DeSerialize(save["achievements"] as IDictionary);
 		}
 		AchievementManager.Instance.Initialize(Services);

@@ -23,7 +23,7 @@ public class NPCMovement : MonoBehaviour
 
 	protected virtual void Update()
 	{
-		if (_dead || Target == null) return;
+		if (Target == null) return;
 		Vector3 to = Target.transform.position - transform.position;
 		float step = Speed * Time.deltaTime;
 		if (to.magnitude > step)

@@ -12,7 +12,6 @@ public class RewardUI : UnityEngine.MonoBehaviour
 	public UILabel BonusLbl;
 
 	int _funds;
-	int _bonus;
 	SSTools.CallbackArg _ok;
 	SSTools.Callback _onBonus;
 
@@ -33,7 +32,6 @@ public class RewardUI : UnityEngine.MonoBehaviour
 	public void UpdateAdStatus(bool ads, int bonus, bool rewarded)
 	{
 		if (rewarded) _funds += bonus;
-		_bonus = bonus;
 		BonusLbl.text = rewarded ? "金钱 +" + bonus + "!" : "观看视频 $" + bonus;
 		BonusBtn.isEnabled = ads && !rewarded;
 		FundsLbl.text = "金钱 +" + _funds;

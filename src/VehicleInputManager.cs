@@ -38,7 +38,7 @@ public class VehicleInputManager : MonoBehaviour
 	bool _cruise;
 	float _cruiseSpeed;
 	bool _handbrake;
-	bool _rain, _rainPaused;
+	bool _rain;
 	float _updown = 0.5f, _fwdbck = 0.5f, _leftright = 0.5f;
 	Vector3 _seatBase;
 	CarController _controller = new CarController();
@@ -47,7 +47,7 @@ public class VehicleInputManager : MonoBehaviour
 	float _fuelStart;
 	float _waypointTime;
 
-	public TrafficWaypoint Waypoint { get; set; }
+	public TrafficWaypoint Waypoint;
 	public float WaterCapacity { get { return _capacity; } }
 	public float PumpLPS { get { return _pumpLPS; } }
 	public float Velocity { get { return GetComponent<Drivetrain>().velo; } }
@@ -78,7 +78,8 @@ public class VehicleInputManager : MonoBehaviour
 		_pumpLPS = vp.GetPumpPower();
 		GamepadPlayerInput pad = FindObjectOfType<GamepadPlayerInput>();
 		_input = pad != null ? pad : input;
-		_input.BindCallbacks(() => Indicator(-1), () => Indicator(1), horn => { });
+		// The gamepad's indicator and horn buttons have nothing to drive on this vehicle.
+		_input.BindCallbacks(() => { }, () => { }, horn => { });
 		Beacons.Initialize();
 		Camera chase = Camera.main;
 		chase.GetComponent<CameraSmoothFollow>().Target = transform;
@@ -89,12 +90,6 @@ public class VehicleInputManager : MonoBehaviour
 		SetCamera(camera);
 		ResetDistancePosition();
 		enabled = true;
-	}
-
-	int _indicator;
-	void Indicator(int side)
-	{
-		_indicator = _indicator == side ? 0 : side;
 	}
 
 	void Update()
@@ -117,11 +112,8 @@ public class VehicleInputManager : MonoBehaviour
 			UpdateWaypoint();
 		}
 		GameMenuHelper hud = GameMenuHelper.Instance;
-		if (hud != null)
-		{
-			hud.Speed.text = Mathf.RoundToInt(_drive.velo * 3.6f) + "";
-			hud.Fuel.fillAmount = GetFuelLevel() / _drive.fuelTanks[0].tankCapacity;
-		}
+		hud.Speed.text = Mathf.RoundToInt(_drive.velo * 3.6f) + "";
+		hud.Fuel.fillAmount = GetFuelLevel() / _drive.fuelTanks[0].tankCapacity;
 	}
 
 	/// <summary>The road waypoint nearest to the vehicle.</summary>
@@ -256,19 +248,16 @@ public class VehicleInputManager : MonoBehaviour
 	public void StartRain(bool rain)
 	{
 		_rain = rain;
-		_rainPaused = false;
 		RainDrops.SetActive(rain);
 	}
 
 	public void PauseRain()
 	{
-		_rainPaused = true;
 		RainDrops.SetActive(false);
 	}
 
 	public void ResumeRain()
 	{
-		_rainPaused = false;
 		RainDrops.SetActive(_rain);
 	}
 
@@ -344,7 +333,7 @@ public class VehicleInputManager : MonoBehaviour
 			tank += u.FuelTank;
 		}
 		dt.fuelPerSecond = consumption / 3600f;
-		if (dt.fuelTanks.Length > 0) dt.fuelTanks[0].tankCapacity = tank;
+		dt.fuelTanks[0].tankCapacity = tank;
 	}
 
 	/// <summary>Springs for the body's mass, the front and rear ones scaled by their factors.</summary>

@@ -36,8 +36,7 @@ public static class GarageSheets
 
 	static CameraPathAnimator Path(string name, float duration)
 	{
-		Camera cam = Camera.main;
-		return B.Child<CameraPathAnimator>(cam.transform.parent, name, a => { a.animationObject = cam.transform; a.animationDuration = duration; });
+		return B.Child<CameraPathAnimator>(Camera.main.transform.parent, name, a => a.animationDuration = duration);
 	}
 
 	/// <summary>Toggles in one group, each with a tag, a sprite to recolour and its handler.</summary>

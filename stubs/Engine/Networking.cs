@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
 		public string url;
 		public string method;
 		public byte[] body;
-		public string error;
 		public string text;
 		volatile bool _done;
 		public bool isDone { get { return _done; } }
@@ -38,12 +37,10 @@ namespace UnityEngine.Networking
 					var msg = new HttpRequestMessage(new HttpMethod(method), url);
 					if (body != null) msg.Content = new ByteArrayContent(body);
 					HttpResponseMessage r = await client.SendAsync(msg);
-					text = await r.Content.ReadAsStringAsync();
-					if (!r.IsSuccessStatusCode) error = "HTTP/1.1 " + (int)r.StatusCode;
+					if (r.IsSuccessStatusCode) text = await r.Content.ReadAsStringAsync();
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
-					error = e.Message;
 				}
 				_done = true;
 				Interlocked.Decrement(ref inFlight);

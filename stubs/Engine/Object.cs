@@ -151,7 +151,6 @@ namespace UnityEngine
 		public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public Component GetComponent(Type t) { return go.GetComponent(t); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
@@ -180,16 +179,6 @@ namespace UnityEngine
 		internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
-		public void Invoke(string method, float time)
-		{
-			MethodInfo m = Runtime.FindMethod(GetType(), method);
-			Runtime.StartCoroutine(this, Delayed(time, () => m.Invoke(this, null)));
-		}
-		static IEnumerator Delayed(float time, Action a)
-		{
-			yield return new WaitForSeconds(time);
-			a();
-		}
 	}
 
 	/// <summary>Copies a hierarchy for Instantiate and re-points references inside it to the copies.</summary>

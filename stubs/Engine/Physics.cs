@@ -37,7 +37,6 @@ namespace UnityEngine
 	{
 		public float mass = 1f;
 		public bool isKinematic;
-		public Vector3 velocity;
 	}
 
 	public struct RaycastHit

@@ -48,10 +48,8 @@ namespace UnityEngine
 	{
 		public Shader shader;
 		public Color color = Color.white;
-		readonly System.Collections.Generic.Dictionary<string, float> floats = new System.Collections.Generic.Dictionary<string, float>();
 		public void CopyPropertiesFromMaterial(Material m) { color = m.color; }
-		public void SetFloat(string name, float value) { floats[name] = value; }
-		public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
+		public void SetFloat(string name, float value) { }
 	}
 
 	public class Texture : Object

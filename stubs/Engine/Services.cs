@@ -138,7 +138,6 @@ namespace UnityEngine
 	{
 		public float progress;
 		public bool isDone;
-		public bool allowSceneActivation = true;
 	}
 }
 
@@ -190,7 +189,7 @@ namespace UnityEngine.SceneManagement
 		}
 	}
 
-	/// <summary>Loads over a few frames, as an asynchronous load does, and waits for allowSceneActivation.</summary>
+	/// <summary>Loads over a few frames, as an asynchronous load does.</summary>
 	class AsyncLoader : MonoBehaviour
 	{
 		string sceneName;
@@ -208,7 +207,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (op.progress < 0.9f)
 				op.progress = Mathf.Min(0.9f, op.progress + 0.3f);
-			else if (op.allowSceneActivation)
+			else
 			{
 				Destroy(gameObject);
 				SceneManager.Load(sceneName, mode, op);

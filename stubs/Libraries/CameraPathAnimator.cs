@@ -1,18 +1,16 @@
-// Stand-in for the camera path library: moves its camera along the path's points over
-// animationDuration, forward or in reverse.
+// Stand-in for the camera path library: runs the animation's time over animationDuration, forward
+// or in reverse; the scenes have no path for the camera to follow.
 using UnityEngine;
 
 public class CameraPathAnimator : MonoBehaviour
 {
-	public Transform animationObject;
-	public Transform[] points = new Transform[0];
 	public float animationDuration = 1f;
 	public float animationTime;
 	int _direction;
 
 	public void PlayForward() { _direction = 1; animationTime = 0f; }
 	public void PlayReverse() { _direction = -1; animationTime = animationDuration; }
-	public void Seek(float time) { animationTime = Mathf.Clamp(time, 0f, animationDuration); Place(); }
+	public void Seek(float time) { animationTime = Mathf.Clamp(time, 0f, animationDuration); }
 
 	void Update()
 	{
@@ -23,15 +21,5 @@ public class CameraPathAnimator : MonoBehaviour
 			animationTime = Mathf.Clamp(animationTime, 0f, animationDuration);
 			_direction = 0;
 		}
-		Place();
-	}
-
-	void Place()
-	{
-		if (animationObject == null || points.Length == 0) return;
-		float f = animationDuration > 0f ? animationTime / animationDuration * (points.Length - 1) : 0f;
-		int i = Mathf.Clamp(Mathf.FloorToInt(f), 0, points.Length - 1);
-		int j = Mathf.Min(i + 1, points.Length - 1);
-		animationObject.position = Vector3.Lerp(points[i].position, points[j].position, f - i);
 	}
 }

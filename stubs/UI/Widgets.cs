@@ -202,7 +202,6 @@ public class EventDelegate
 			Runtime.Send(target, methodName);
 	}
 
-	public bool Matches(Callback call) { return _callback == call; }
 
 	public static void Execute(List<EventDelegate> list)
 	{
