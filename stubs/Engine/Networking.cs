@@ -41,6 +41,7 @@ namespace UnityEngine.Networking
 				}
 				catch (Exception)
 				{
+					// An unreachable server leaves text null, which the caller takes as an HTTP error.
 				}
 				_done = true;
 				Interlocked.Decrement(ref inFlight);
