@@ -1442,10 +1442,10 @@ public class IWGameManager : CarGameManager
           // the fight started.
           int items = GameData.AvailableItemCount(funds, _local.Fires) - _fitems;
           List<FireObjectData> fires = new List<FireObjectData>(_activefires.Values);
-          // Picks a random still-active fire to suggest next. This relies on the active list never
-          // being empty here, since Random.Range(0, 0) would index an empty list.
-          FireObjectData newfod = fires[UnityEngine.Random.Range(0, fires.Count)];
-          IWManager.IWRouteData rd = _iw.FindRouteToCell(newfod.X, newfod.Y, newfod.AccessFrom, IWPlayer.Instance.Waypoint, IWDestinationType.IWDestination1, false);
+          // Picks a random still-active fire to suggest next; when none is left there is no next
+          // fire and no route.
+          FireObjectData newfod = fires.Count > 0 ? fires[UnityEngine.Random.Range(0, fires.Count)] : null;
+          IWManager.IWRouteData rd = newfod == null ? null : _iw.FindRouteToCell(newfod.X, newfod.Y, newfod.AccessFrom, IWPlayer.Instance.Waypoint, IWDestinationType.IWDestination1, false);
           if (rd != null && rd.path != null) newfod.LastGPSDistance = rd.path.Count - 1;
           _gmh.Reward.Show(Mathf.RoundToInt(_local.AdValue * (1.0f + _local.Bonus)), _local.Ads.IsRewardedVideoReady(), funds - _local.Funds, items, Mathf.RoundToInt(fod.WaterUsed), newfod, OnRewardOk, OnRewardBonus);
         }

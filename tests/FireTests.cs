@@ -42,20 +42,6 @@ public class FireTests
 		Assert.True(far.IsAvailable());
 	}
 
-	[Fact]
-	public void WhenNoFireOfACategoryIsFreeThePoolStaysBelowFour()
-	{
-		Play.ToWorld();
-		foreach (int nr in new[] { 201, 202 })
-		{
-			Active.Remove(nr);
-			Play.Data.GetFireObjectDataNum(nr).ResetTime = SSTools.Seconds() + 1000;
-		}
-		Play.Frames(35);
-		Assert.Equal(3, Active.Count);
-		Assert.Contains(356, Active.Keys);
-	}
-
 	static IWFire FireAt356()
 	{
 		Play.Place(2, 2, 20, 20);
@@ -93,6 +79,26 @@ public class FireTests
 		Play.Until(() => Play.Local.Funds == 1300, "the reward reaches the funds");
 		Assert.True(AchievementManager.Instance.GetIntProgress("water") > 0);
 		Assert.Equal(1300, Host.Server.GetLedger(Play.Local.ActiveProfile.ID).Funds);
+	}
+
+	[Fact]
+	public void WhenNoFireIsFreeThePoolStaysEmptyAndTheLastRewardHasNoNextFire()
+	{
+		Play.ToWorld();
+		FireAt356();
+		foreach (int nr in new[] { 101, 102, 103, 201, 202, 401, 402, 403 })
+		{
+			Active.Remove(nr);
+			Play.Data.GetFireObjectDataNum(nr).ResetTime = SSTools.Seconds() + 1000;
+		}
+		Play.Do("hold HUD/FireDialog/Spray on");
+		Play.Until(() => GameObject.Find("HUD/Reward") != null, "the last fire is rewarded", 2000);
+		Assert.Empty(Active);
+		Assert.Equal("", Play.Show("HUD/Reward/NextFire"));
+		Play.Do("press HUD/Reward/Ok");
+		Play.Do("hold Buttons/Accel on");
+		Play.Frames(60);
+		Assert.True(Play.Vim.GetComponent<Drivetrain>().velo > 1f, "the truck drives on");
 	}
 
 	[Fact]
