@@ -86,6 +86,7 @@ public class VehicleInputManager : MonoBehaviour
 		DriverCamera.GetComponent<CameraFreeView>().Target = Seat;
 		DriverCamera.GetComponent<CameraFreeView>().Controller = _controller;
 		_cams = new[] { DriverCamera, chase, TopCamera };
+		TopCamera.GetComponent<CameraTopFollow>().Reset();
 		_seatBase = Seat.localPosition;
 		SetCamera(camera);
 		ResetDistancePosition();
@@ -180,8 +181,6 @@ public class VehicleInputManager : MonoBehaviour
 		}
 		CameraSmoothFollow chase = _cams[_cam].GetComponent<CameraSmoothFollow>();
 		if (chase) chase.Reset();
-		CameraTopFollow top = _cams[_cam].GetComponent<CameraTopFollow>();
-		if (top) top.Reset();
 		Beacons.SetFirstPersonCamera(_cam == 0);
 	}
 

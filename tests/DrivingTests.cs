@@ -54,9 +54,16 @@ public class DrivingTests
 		Assert.True(Camera.main.enabled);
 		Assert.False(Play.Vim.DriverCamera.enabled);
 		Play.Do("press HUD/CameraPanel/DriverCamera");
+		Vector3 rest = Play.Vim.TopCamera.transform.localPosition;
 		Play.Do("hold Buttons/Accel on");
 		Play.Frames(60);
-		Assert.True(Play.Vim.TopCamera.transform.localPosition.y > 30f, "the top camera rises with the speed");
+		Assert.True(Play.Vim.TopCamera.transform.localPosition.y > rest.y, "the top camera rises with the speed");
+		for (int i = 0; i < 3; i++) Play.Do("press HUD/CameraPanel/DriverCamera");
+		Play.Frames(5);
+		Play.Do("hold Buttons/Accel off");
+		Play.Do("hold Buttons/Brake on");
+		Play.Frames(200);
+		Assert.Equal(rest, Play.Vim.TopCamera.transform.localPosition);
 		Play.Do("press HUD/CameraPanel/DriverCamera");
 		Assert.Equal("1", Play.Show("HUD/CameraPanel/DriverCamera/Label"));
 		Assert.True(Play.Vim.DriverCamera.enabled);
