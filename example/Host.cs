@@ -129,6 +129,9 @@ public static class Host
 	{
 		string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (a.Length == 0) return "";
+		// A path may hold spaces ("Cell 2_1"): it is all between the command and its trailing values.
+		int values = a[0] == "place" ? 3 : a[0] == "slide" || a[0] == "hold" ? 1 : 0;
+		if (a.Length > 2 + values) a = new[] { a[0], string.Join(" ", a.Skip(1).Take(a.Length - 1 - values)) }.Concat(a.Skip(a.Length - values)).ToArray();
 		string output = "";
 		try
 		{

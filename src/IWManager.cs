@@ -248,7 +248,7 @@ public class IWManager : MonoBehaviour
 			IWRouteData again = FindRoute(cell, EntrySide(cell, left), last.x, last.y, _route.access, _route.type);
 			if (again == null) return;
 			again.target = _route.target;
-			_route = again;
+			SetRoute(again);
 			i = 0;
 		}
 		_route.pathidx = i;

@@ -94,6 +94,8 @@ public class WorldTests
 		Play.Place(1, 2, 50, 0);
 		Assert.Null(GameObject.Find("Cell 2_2/StraightL"));
 		Assert.NotNull(GameObject.Find("Cell 1_2/UTurn"));
+		Play.Place(1, 1, 0, 50);
+		Assert.Equal(270f, GameObject.Find("Cell 2_1/EntryArrow").transform.localEulerAngles.y);
 	}
 
 	[Fact]
