@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A pedestrian walking from target to target at Speed. On reaching a target it becomes LastTarget
-/// and the target names the next one. A dead pedestrian stays where it is.
+/// and the target names the next one.
 /// </summary>
 public class NPCMovement : MonoBehaviour
 {

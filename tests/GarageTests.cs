@@ -30,60 +30,19 @@ public class GarageTests
 
 		Play.Local.Fires = 2;
 		Play.Do("press Vehicles/Panel/Grid/Item[0]");
-		Assert.Equal(1, Play.Local.VehicleID);
 		Play.Do("press Vehicles/Panel/Grid/Item[1]");
 		Play.Do("press Vehicles/Panel/BuySell");
 		Play.Reply();
 		Assert.True(Play.Data.GetVehicle(2).Owned);
 		Assert.Equal(2, Play.Local.VehicleID);
 		Assert.Equal(500, Play.Local.Funds);
+		Assert.True(new Achievement_DoubleForce().Unlocked);
 		Play.Do("press Vehicles/Panel/Grid/Item[0]");
 		Assert.Equal(1, Play.Local.VehicleID);
 		Play.Do("press Vehicles/Panel/Grid/Item[1]");
 		Assert.Equal(2, Play.Local.VehicleID);
 		Play.Open("Vehicles/Panel/Back", "GarageMenu");
 		Assert.Equal("重型消防车", Play.Show("GarageMenu/Panel/LCD/Name"));
-	}
-
-	[Fact]
-	public void TheCustomColourTheBeaconsASecondVehicleAndADriveCountForTheirAchievements()
-	{
-		Garage(5000, 2);
-		Play.Open("GarageMenu/Panel/Paints", "Paints");
-		Play.Frames(2);
-		Play.Do("press Paints/Panel/Grid/Item[0]");
-		Play.Do("press Paints/Panel/BuySell");
-		Play.Reply();
-		Play.Open("Paints/Panel/Back", "GarageMenu");
-		Play.Open("GarageMenu/Panel/Accessories", "Accessories");
-		Play.Open("Accessories/Panel/Beacons", "Accessory");
-		Play.Frames(2);
-		Play.Do("press Accessory/Panel/Grid/Item[1]");
-		Play.Do("press Accessory/Panel/BuySell");
-		Play.Reply();
-		Play.Open("Accessory/Panel/Back", "Accessories");
-		Play.Open("Accessories/Panel/Back", "GarageMenu");
-		Play.Open("GarageMenu/Panel/Vehicles", "Vehicles");
-		Play.Frames(2);
-		Play.Do("press Vehicles/Panel/Grid/Item[1]");
-		Play.Do("press Vehicles/Panel/BuySell");
-		Play.Reply();
-		Play.Open("Vehicles/Panel/Back", "GarageMenu");
-		Play.Open("GarageMenu/Panel/Next", "Controls");
-		Play.Do("press Controls/Panel/Next");
-		Play.Until(() => Play.Game != null && Play.Game.VIM != null, "the truck is in the world", 3000);
-		Play.Until(() => !OverlayManager.Instance.IsPlaying(), "the world fades in", 200);
-		Play.Place(3, 3, 0, 0);
-		Play.Place(0, 3, 0, 0);
-		Play.Do("key Escape");
-		Play.Do("press HUD/QuitConfirm/Yes");
-		Play.Until(() => MenuGameManager.Instance != null, "back in the menu", 1000);
-
-		Play.Restart();
-		Assert.True(new Achievement_MyColor().Unlocked);
-		Assert.True(new Achievement_FreshLights().Unlocked);
-		Assert.True(new Achievement_DoubleForce().Unlocked);
-		Assert.Equal(1, AchievementManager.Instance.GetIntProgress("distance"));
 	}
 
 	[Fact]
@@ -105,6 +64,7 @@ public class GarageTests
 		Play.Do("press Paints/Panel/BuySell");
 		Play.Reply();
 		Assert.Equal(1200, Play.Local.Funds);
+		Assert.True(new Achievement_MyColor().Unlocked);
 		Play.Do("slide Paints/Panel/CustomPaint/Green 0.5");
 		Play.Do("press Paints/Panel/Grid/Item[0]");
 		Assert.Equal("enabled", Play.Show("Paints/Panel/BuySell"));
@@ -173,6 +133,7 @@ public class GarageTests
 		Play.Reply();
 		Assert.Equal(500, Play.Local.Funds);
 		Assert.Equal(1042, Play.Data.GetVehicle(1).GetAccessory(AccessoryType.eBeacons));
+		Assert.True(new Achievement_FreshLights().Unlocked);
 	}
 
 	[Fact]

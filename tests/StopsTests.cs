@@ -143,10 +143,12 @@ public class StopsTests
 		Assert.Equal(fuel, Play.Data.GetVehicle(1).Fuel);
 
 		Play.Drive();
+		Play.Place(3, 3, 0, 0);
 		Play.Place(0, 0, -20, -20);
 		Play.Do("press HUD/DepotBtn");
 		Play.Until(() => MenuGameManager.Instance != null, "back in the menu", 1000);
 		Assert.True(Play.Data.GetVehicle(1).InDepot);
+		Assert.Equal(1, AchievementManager.Instance.GetIntProgress("distance"));
 		Play.Until(() => Play.Local.ActiveProfile.GetNextStats() == null, "the drive's stats are sent", 300);
 		Assert.Equal(1, Play.Local.ActiveProfile.StatSerial);
 	}
