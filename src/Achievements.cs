@@ -183,7 +183,9 @@ public class IncrementalAchievement : Achievement
 	/// </summary>
 	public override void UnlockAchievement()
 	{
-		IncrementAchievement(_total - _current, _current, _total);
+		// With no steps left (saved progress at the total) it is unlocked outright.
+		if (_current >= _total) base.UnlockAchievement();
+		else IncrementAchievement(_total - _current, _current, _total);
 	}
 }
 
@@ -904,11 +906,12 @@ public class AchievementManager
 			
 			for (int i=0; i<list.Count; i++)
 			{
+				bool unlocked = list[i].Unlocked;
 				list[i].Report(key, args);
 				
-				// The callback fires on every report while an unlocked achievement stays in the
-				// list, not only on the report that unlocked it.
-				if (_unlockCallback != null && list[i].Unlocked)
+				// An unlocked achievement stays in the list, so the callback fires only on the
+				// report that unlocked it.
+				if (_unlockCallback != null && !unlocked && list[i].Unlocked)
 				{
 					_unlockCallback.Invoke(list[i]);
 				}

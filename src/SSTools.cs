@@ -75,7 +75,7 @@ public class SSTools
 		targetDir.y = xz * tan;
 		// If the launch line does not pass above the target, the denominator below is zero or
 		// negative and the square root has no real value.
-		if (targetDir.y < y) 
+		if (targetDir.y <= y) 
 		{
 			// see projectile physics ...
 			// double launch velocity formula can yield complex numbers
@@ -443,18 +443,19 @@ public class SSTools
 	private static byte[] Decrypt(byte[] input, string password, byte[] salt) 
 	{
 		// Deriving key from "password"
-		var pdb = new Rfc2898DeriveBytes (password, salt);
+		using var pdb = new Rfc2898DeriveBytes (password, salt);
 
 		// Create a memory stream
 		var ms = new MemoryStream();
 
 		// Create AES algorithm
-		var aes = new AesManaged();
+		using var aes = new AesManaged();
 		aes.Key = pdb.GetBytes(aes.KeySize / 8);
 		aes.IV = pdb.GetBytes(aes.BlockSize / 8);
 
 		// Create Crypto Stream that writes data down to Memory Stream
-		var cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write);
+		using ICryptoTransform transform = aes.CreateDecryptor();
+		using var cs = new CryptoStream(ms, transform, CryptoStreamMode.Write);
 
 		// Write data and close crypto stream
 		cs.Write(input, 0, input.Length);

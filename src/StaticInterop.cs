@@ -85,6 +85,7 @@ public class StaticInterop
 		{
 			AndroidJavaObject appInfo = gAppList.Call<AndroidJavaObject> ("get", i);
 			string packageName = appInfo.Get<string> ("packageName");
+			appInfo.Dispose();
 			
 			for (int j = 0; j < appids.Length; j++)
 			{

@@ -19,13 +19,16 @@ public class RulesTests
 		am.SetProgress("fires", 5);
 		Assert.Contains("YOUR_ACHIEVEMENT_ID_5_FIRES", unlocked);
 		Assert.DoesNotContain("YOUR_ACHIEVEMENT_ID_25_FIRES", unlocked);
+		unlocked.Clear();
+		am.SetProgress("fires", 6);
+		Assert.Empty(unlocked);
 
 		IDictionary saved = (IDictionary)MiniJSONSS.Json.Deserialize(MiniJSONSS.Json.Serialize(am.Serialize()));
 		am.Clear();
 		am.DeSerialize(saved);
 		am.Initialize(false);
-		Assert.Equal(5, am.GetIntProgress("fires"));
-		Assert.Equal(5, am.GetAchievementProgress(new Achievement_25Fires()));
+		Assert.Equal(6, am.GetIntProgress("fires"));
+		Assert.Equal(6, am.GetAchievementProgress(new Achievement_25Fires()));
 		Assert.True(new Achievement_5Fires().Unlocked);
 		am.UnlockCallback = null;
 	}

@@ -24,6 +24,9 @@ namespace UnityEngine
 		}
 
 		public T Get<T>(string field) { return (T)fields[field]; }
+
+		/// <summary>Releases the phone's reference; there is none to release here.</summary>
+		public void Dispose() { }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject
