@@ -33,6 +33,7 @@ public class AdjustSeatUI : MonoBehaviour
 	
 	public void OnReset()
 	{
+		if (_done) return;
 		// 0.5 puts each axis in the middle of the slider range.
 		_updown = _fwdbck = _leftright = 0.5f;
 		
@@ -105,22 +106,22 @@ public class AdjustSeatUI : MonoBehaviour
 	public void OnSliderUpDown()
 	{
 		// Sliders can fire while the panel is inactive, for example when values are set from code,
-		// and _vim is null after Hide.
-		if (!gameObject.activeSelf) return;
+		// or while it fades out; _vim is null after Hide.
+		if (!gameObject.activeSelf || _done) return;
 		_updown = UIProgressBar.current.value;
 		_vim.AdjustSeat(_updown, _fwdbck, _leftright);
 	}
 	
 	public void OnSliderFwdBck()
 	{
-		if (!gameObject.activeSelf) return;
+		if (!gameObject.activeSelf || _done) return;
 		_fwdbck = UIProgressBar.current.value;
 		_vim.AdjustSeat(_updown, _fwdbck, _leftright);
 	}
 
 	public void OnSliderLeftRight()
 	{
-		if (!gameObject.activeSelf) return;
+		if (!gameObject.activeSelf || _done) return;
 		_leftright = UIProgressBar.current.value;
 		_vim.AdjustSeat(_updown, _fwdbck, _leftright);
 	}	

@@ -161,7 +161,7 @@ public class CameraSmoothFollow : MonoBehaviour
 							_mouseX += aH;
 						}
 					}
-					else if(touch.phase== TouchPhase.Ended)
+					else if(touch.phase== TouchPhase.Ended && touch.fingerId == _orbitFingerId)
 					{
 						_orbitActive = false;
 						_orbitFingerId = -1;

@@ -21,6 +21,7 @@ public class HelpUI : MonoBehaviour {
         AndroidJavaClass jc = new AndroidJavaClass("com.example.ucad.ADManager");
         jc.CallStatic("ShowInsert");
         jc.CallStatic("ShowBanner");
+        jc.Dispose();
 
         if (_done){
             return;

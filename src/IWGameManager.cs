@@ -1451,6 +1451,7 @@ public class IWGameManager : CarGameManager
         }
       });
     }
+    else HandleResponseError(r);
   }
   
   public void OnFireAssetLoaded(IWFire f)

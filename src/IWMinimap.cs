@@ -292,11 +292,11 @@ public class IWMinimap : MonoBehaviour
 
 			if (_cacheFiles != null)
 			{
-				// A cache file must end in "-<version>.jpg". A file from another level version is
+				// A cache file is named "<fname>-<version>.jpg". A file from another level version is
 				// deleted and the texture is re-rendered. Only the first name match is checked.
 				foreach (string f in _cacheFiles)
 				{
-					if (f.ToLower().IndexOf(fname) >= 0)
+					if (Path.GetFileName(f).ToLower().StartsWith(fname + "-"))
 					{
 						int p1 = f.LastIndexOf("-");
 						string verstr = f.Substring(p1 + 1, f.LastIndexOf(".") - p1 - 1);
@@ -482,7 +482,7 @@ public class IWMinimap : MonoBehaviour
 		RenderTexture.active = null;
 	}
 
-	void OnDestory()
+	void OnDestroy()
 	{
 		_instance = null;
 	}

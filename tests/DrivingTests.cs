@@ -44,14 +44,33 @@ public class DrivingTests
 		Assert.Equal(2, Drive.gear);
 	}
 
+	/// <summary>A look drag of two steps of 22.5 degrees while another finger leaves a button; the degrees the camera turned.</summary>
+	static float Look(Transform camera)
+	{
+		float before = camera.eulerAngles.y;
+		foreach (Touch[] frame in new[] {
+			new[] { new Touch { fingerId = 0, position = new Vector2(640, 400), phase = TouchPhase.Began } },
+			new[] { new Touch { fingerId = 0, position = new Vector2(736, 400), phase = TouchPhase.Moved }, new Touch { fingerId = 1, position = new Vector2(100, 100), phase = TouchPhase.Ended } },
+			new[] { new Touch { fingerId = 0, position = new Vector2(832, 400), phase = TouchPhase.Moved } },
+			new Touch[0] })
+		{
+			Input.touches = frame;
+			Play.Frames(1);
+		}
+		Play.Frames(20);
+		return Mathf.DeltaAngle(before, camera.eulerAngles.y);
+	}
+
 	[Fact]
 	public void TheCameraButtonCyclesTheCameras()
 	{
 		Play.ToWorld();
 		Assert.Equal("1", Play.Show("HUD/CameraPanel/DriverCamera/Label"));
+		Assert.InRange(Look(Play.Vim.DriverCamera.transform), 40f, 46f);
 		Play.Do("press HUD/CameraPanel/DriverCamera");
 		Assert.Equal("2", Play.Show("HUD/CameraPanel/DriverCamera/Label"));
 		Assert.True(Camera.main.enabled);
+		Assert.InRange(Look(Camera.main.transform), 40f, 46f);
 		Assert.False(Play.Vim.DriverCamera.enabled);
 		Play.Do("press HUD/CameraPanel/DriverCamera");
 		Vector3 rest = Play.Vim.TopCamera.transform.localPosition;

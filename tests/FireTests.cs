@@ -63,7 +63,18 @@ public class FireTests
 		Play.Do("hold HUD/FireDialog/Spray on");
 		Play.Frames(30);
 		Assert.Equal(water - Play.Vim.PumpLPS, Play.Vim.Water, 0);
-		Play.Until(() => GameObject.Find("HUD/Reward") != null, "the fire is put out and rewarded", 2000);
+		System.Uri url = new System.Uri(System.Environment.GetEnvironmentVariable("FES_SERVER_URL"));
+		Host.Server.Stop();
+		try
+		{
+			Play.Until(() => Play.Text("Messages/Box/Text") == "Please check your Internet connection!", "the report offers a retry", 2000);
+		}
+		finally
+		{
+			Host.Server.Start(url.Port);
+		}
+		Play.Do("press Messages/Box/Ok");
+		Play.Until(() => GameObject.Find("HUD/Reward") != null, "the fire is put out and rewarded");
 		Assert.True(fire.Extinguished);
 		Assert.Equal(1, Play.Local.Fires);
 		Assert.Equal(1, Play.Data.GetVehicle(1).Fires);

@@ -106,9 +106,10 @@ public class WorldTests
 		Debug.Logged += count;
 		try
 		{
-			Play.ToWorld();
+			Play.ToWorld(beforeDriving: () => UnifiedIO.File.WriteBytes("oldworld0_0-9.jpg", new byte[0]));
 			Assert.Equal(18, renders);
 			Assert.Single(UnifiedIO.Directory.EnumerateFiles("", null, System.IO.SearchOption.TopDirectoryOnly), "world0_0-1.jpg");
+			Assert.Contains("oldworld0_0-9.jpg", UnifiedIO.Directory.EnumerateFiles("", null, System.IO.SearchOption.TopDirectoryOnly));
 			Play.Do("press HUD/MinimapBtn");
 			Assert.True(IWMinimap.Instance.IsVisible());
 
