@@ -199,8 +199,11 @@ public class AccessorySheet : SSMenuSheet
             _local.Funds = SSTools.GetDictInt("funds", r.Dict);
             var aID = SSTools.GetDictInt("itemid", r.Dict);
             var ap = FindAccessory(aID);
+            // A reply that comes after the player turned to another accessory type is found among
+            // all the items.
+            if (!ap) ap = _data.GetItem(aID) as AccessoryProperties;
             if (ap) ap.Owned = true;
-            if (_type == AccessoryType.eBeacons) AchievementManager.Instance.SetProgress("beacons", true);
+            if (ap.Type == AccessoryType.eBeacons) AchievementManager.Instance.SetProgress("beacons", true);
             // Fits and saves only if the bought item is still the one on display.
             if (_current == ap) {
                 _vehicle.SetAccessory(_type, _current.ID);
@@ -212,6 +215,8 @@ public class AccessorySheet : SSMenuSheet
         }
         else if (r.Error == "errNoFunds") _manager.Notification.Add("资金不足!", false);
         else _manager.Notification.Add("交易失败，请稍后再试!", false);
+        // A failed purchase gives the buy button back for the item now shown.
+        if (!r.IsResponseSuccess() && _current) UpdateBuySellInfo(_current);
     }
 
     private void SellItemCallback(APIResponse r)

@@ -32,8 +32,11 @@ public class DepotSheet : SSMenuSheet {
 
     }
     // Selecting the first mod raises OnDepotModSelected, which fills the buy panel and furnace
-    // screen for it.
+    // screen for it; a toggle still on from the last visit raises nothing, so they are filled here.
     DepotMods[0].GetComponent<UIToggle>().value = true;
+    _current = DepotMods[0].GetComponent<Tag>().ObjectValue as DepotProperties;
+    UpdateBuySellInfo(_current);
+    FurnaceInfo.SetDepotMod(_current);
     DepConf.SetSoundVolume(_local.SoundFxVolume);
   }
 
@@ -146,14 +149,13 @@ public class DepotSheet : SSMenuSheet {
       DepotProperties item = _data.GetDepotMod(itemId);
       if (item)
         item.Owned = true;
-      // Only refresh the panel if the player has not moved to another mod while the request was
-      // pending.
+      DepConf.SetProperties(_data.DepotMods);
+      _local.Save(_data);
+      UpdateUpgradeButtons();
+      // Only refresh the buy panel if the player has not moved to another mod while the request
+      // was pending.
       if (_current == item) {
-        DepConf.SetProperties(_data.DepotMods);
-        _local.Save(_data);
-
         UpdateBuySellInfo(item);
-        UpdateUpgradeButtons();
       }
       
       _manager.Notification.Add("已支付 '" + item.Name + "'", true);
@@ -161,8 +163,9 @@ public class DepotSheet : SSMenuSheet {
       return;
     }
 
-    // A server error code of "errNoFunds" gets its own message; every other failure shows the
-    // generic retry text.
+    // The buy button comes back for the mod now shown. A server error code of "errNoFunds" gets
+    // its own message; every other failure shows the generic retry text.
+    UpdateBuySellInfo(_current);
     if (r.Error == "errNoFunds") {
       _manager.Notification.Add("资金不足!",false);
       return;

@@ -476,6 +476,7 @@ public class MenuGameManager : MonoBehaviour {
 
 			_offerTimer = vp_Timer.In (Random.Range(50f, 120f), OnOfferTimer, 1, 0f);
 		}
+		else _offerTimer = vp_Timer.In (Random.Range(20f, 40f), OnOfferTimer, 1, 0f);
 	}
 
 	void OnOfferCancel()

@@ -309,6 +309,8 @@ public class PaintsSheet : SSMenuSheet
         {
             _manager.Notification.Add("交易失败，请稍后再试!", false);
         }
+        // A failed purchase gives the buy button back for the paint now shown.
+        if (!r.IsResponseSuccess()) UpdateBuySellInfo(_current);
     }
 
     private void SellItemCallback(APIResponse r)
@@ -358,6 +360,7 @@ public class PaintsSheet : SSMenuSheet
             color.r = UIProgressBar.current.value;
             _current.Mat.color = color;
             _customNewColor = color;
+            UpdateBuySellInfo(_current);
         }
     }
 
@@ -377,6 +380,7 @@ public class PaintsSheet : SSMenuSheet
             color.g = UIProgressBar.current.value;
             _current.Mat.color = color;
             _customNewColor = color;
+            UpdateBuySellInfo(_current);
         }
     }
 
@@ -396,6 +400,7 @@ public class PaintsSheet : SSMenuSheet
             color.b = UIProgressBar.current.value;
             _current.Mat.color = color;
             _customNewColor = color;
+            UpdateBuySellInfo(_current);
         }
     }
 

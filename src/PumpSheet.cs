@@ -32,8 +32,10 @@ public class PumpSheet : SSMenuSheet
             UpdateButtonSprite(go, p);
         }
         // Turning on the first toggle fires OnPumpModSelected, which sets _current and fills in
-        // the price panel.
+        // the price panel; a toggle still on from the last visit fires nothing, so it is done here.
         PumpMods[0].GetComponent<UIToggle>().value = true;
+        _current = _vehicle.Pumps[0];
+        UpdateBuySellInfo(_current);
     }
 
     private void UpdateButtonSprite(GameObject go, PumpProperties p)
@@ -208,6 +210,8 @@ public class PumpSheet : SSMenuSheet
         {
             _manager.Notification.Add("交易失败，请稍后再试!", false);
         }
+        // A failed purchase gives the buy button back for the pump now shown.
+        if (!r.IsResponseSuccess()) UpdateBuySellInfo(_current);
     }
 
     private void SellItemCallback(APIResponse r)

@@ -41,6 +41,9 @@ public class UpgradeSheet : SSMenuSheet
 		}
 		//# select first upgrade
 		UpgradeMods [0].GetComponent<UIToggle> ().value = true;
+		// A toggle still on from the last visit fires no change, so the first upgrade is shown here.
+		_current = _vehicle.Upgrades [0];
+		UpdateBuySellInfo (_current);
 	}
 
 	private void UpdateButtonSprite (GameObject go, UpgradeProperties p)
@@ -219,6 +222,8 @@ public class UpgradeSheet : SSMenuSheet
 
 		}
 
+		// A failed purchase gives the buy button back for the upgrade now shown.
+		if (!r.IsResponseSuccess()) UpdateBuySellInfo(_current);
 	}
 	private void  SellItemCallback (APIResponse r)
 	{

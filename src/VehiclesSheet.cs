@@ -221,6 +221,8 @@ public class VehiclesSheet : SSMenuSheet
 			_manager.Notification.Add("交易失败，请稍后再试!", false);
 		}
 
+		// A failed purchase gives the buy button back for the vehicle now shown.
+		if (!r.IsResponseSuccess()) UpdateBuySellInfo(_current);
 	}
 
 	private void SellVehicleCallback(APIResponse r)

@@ -66,8 +66,12 @@ public class GarageTests
 		Assert.Equal(1200, Play.Local.Funds);
 		Assert.True(new Achievement_MyColor().Unlocked);
 		Play.Do("slide Paints/Panel/CustomPaint/Green 0.5");
-		Play.Do("press Paints/Panel/Grid/Item[0]");
 		Assert.Equal("enabled", Play.Show("Paints/Panel/BuySell"));
+		Host.Server.GetLedger(Play.Local.ActiveProfile.ID).Funds = 0;
+		Play.Do("press Paints/Panel/BuySell");
+		Play.Notified("资金不足!");
+		Assert.Equal("enabled", Play.Show("Paints/Panel/BuySell"));
+		Host.Server.GetLedger(Play.Local.ActiveProfile.ID).Funds = 1200;
 		Play.Do("press Paints/Panel/BuySell");
 		Play.Reply();
 		Assert.Equal(700, Play.Local.Funds);
@@ -84,7 +88,12 @@ public class GarageTests
 	public void PumpsNeedTheOneBeforeAndCountForTheirAchievements()
 	{
 		Garage(1000, 2);
+		Play.Local.Funds = 0;
 		Play.Open("GarageMenu/Panel/Pumps", "Pumps");
+		Play.Open("Pumps/Panel/Back", "GarageMenu");
+		Play.Local.Funds = 1000;
+		Play.Open("GarageMenu/Panel/Pumps", "Pumps");
+		Assert.Equal("enabled", Play.Show("Pumps/Panel/BuySell"));
 		Assert.Equal("水管", Play.Show("Pumps/Panel/LCD/Property1"));
 		Play.Do("press Pumps/Panel/BuySell");
 		Play.Reply();
@@ -98,12 +107,17 @@ public class GarageTests
 		Play.Do("press Pumps/Panel/BuySell");
 		Play.Reply();
 		Play.Notified("资金不足!");
+		Assert.Equal("enabled", Play.Show("Pumps/Panel/BuySell"));
 	}
 
 	[Fact]
 	public void UpgradesAreBoughtThenEnabledAndDisabled()
 	{
 		Garage(1000);
+		Play.Local.Funds = 0;
+		Play.Open("GarageMenu/Panel/Powertrain", "Upgrades");
+		Play.Open("Upgrades/Panel/Back", "GarageMenu");
+		Play.Local.Funds = 1000;
 		Play.Open("GarageMenu/Panel/Powertrain", "Upgrades");
 		Assert.Equal("+15 HP @2500RPM, -10% 燃料消耗", Play.Show("Upgrades/Panel/LCD/Property2"));
 		Play.Do("press Upgrades/Panel/BuySell");
@@ -141,13 +155,17 @@ public class GarageTests
 	{
 		Garage(1500);
 		Assert.Null(GameObject.Find("Garage/Depot/Mod9001"));
+		Play.Local.Funds = 0;
+		Play.Open("GarageMenu/Panel/Upgrades", "DepotMods");
+		Play.Open("DepotMods/Panel/Back", "GarageMenu");
+		Play.Local.Funds = 1500;
 		Play.Open("GarageMenu/Panel/Upgrades", "DepotMods");
 		Assert.Equal("+10% 燃烧速度", Play.Show("DepotMods/Panel/LCD/Property2"));
 		Play.Do("press DepotMods/Panel/BuySell");
-		Play.Reply();
-		Assert.NotNull(GameObject.Find("Garage/Depot/Mod9001"));
 		Play.Do("toggle DepotMods/Panel/Mod1");
 		Assert.Equal("需要: 炉子", Play.Show("DepotMods/Panel/LCD/Property3"));
+		Play.Reply();
+		Assert.NotNull(GameObject.Find("Garage/Depot/Mod9001"));
 		Play.Restart();
 		Assert.NotNull(GameObject.Find("Garage/Depot/Mod9001"));
 	}
