@@ -121,11 +121,11 @@ public class SSMenuSheet : MenuSheet
 		}
 		else if (r.Error == "errToken")
 		{
-			_manager.Notification.Add("Transaction failed! Please restart the game!", true);
+			_manager.Notification.Add("Transaction failed! Please restart the game!", false);
 		}
 		else
 		{
-			_manager.Notification.Add(r.Error, true);
+			_manager.Notification.Add(r.Error, false);
 		}
 	}
 
