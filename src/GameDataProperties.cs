@@ -178,7 +178,6 @@ public class GameDataProperties : MonoBehaviour {
             // The saved "Vehicles" key must be present; each entry is matched to its catalogue
             // vehicle through its "id" value.
             IList vehicles = dict["Vehicles"] as IList;
-            int vseq = 0;
             foreach(object vitem in vehicles) {
                 IDictionary vdict = vitem as IDictionary;
                 int vehicleid = SSTools.GetDictInt("id", vdict);
@@ -458,13 +457,11 @@ public class FireObjectData {
     /// two integers joined by "_", read as X and Y.
     /// </summary>
     public FireObjectData(int nr, IList lst) {
-        int cat = Convert.ToInt32(lst[1]);
-        string nme = lst[2] as string;
         string key = lst[0] as string;
         Number = nr;
-        Name = nme;
+        Name = lst[2] as string;
         Key = key;
-        Category = cat;
+        Category = Convert.ToInt32(lst[1]);
         _maxlod = Convert.ToInt32(lst[3]);
         if (lst.Count > 4){
             AccessFrom = (IWDirection)Convert.ToInt32(lst[4]);

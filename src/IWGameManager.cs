@@ -131,11 +131,10 @@ public class IWGameManager : CarGameManager
     }
     UpdateFunds(0);
     OverlayManager.Instance.SetBlack();
-    IWManager iw = _iw;
-    iw.OnPathUpdated += OnIWPathUpdated;
-    iw.OnTargetReached += OnIWTargetReached;
-    iw.OnCellChanged += OnIWCellChanged;
-    iw.OnNextTarget += OnIWNextTarget;
+    _iw.OnPathUpdated += OnIWPathUpdated;
+    _iw.OnTargetReached += OnIWTargetReached;
+    _iw.OnCellChanged += OnIWCellChanged;
+    _iw.OnNextTarget += OnIWNextTarget;
     IWClimate.Instance.RainCallback += OnRainStateChanged;
     // Climate stays disabled with a very long day until OnIWReady sets the real time of day, so
     // the sky does not move during loading.
@@ -554,11 +553,10 @@ public class IWGameManager : CarGameManager
     Debug.LogError("====OnQuitApp======");
     if (_local.IsAds()) _local.Ads.ShowBanner(false);
     _gmh.QuitConfirm.SetActive(false);
-    VehicleInputManager vim = _vim;
-    if (vim != null)
+    if (_vim != null)
     {
-      _local.DriveCam = vim.ActiveCamera;
-      GameData.GetVehicle(_local.VehicleID).Fuel = vim.GetFuelLevel();
+      _local.DriveCam = _vim.ActiveCamera;
+      GameData.GetVehicle(_local.VehicleID).Fuel = _vim.GetFuelLevel();
     }
     _local.Save(GameData);
     OverlayManager.Instance.DoCycle(() => { Application.Quit(); });
@@ -597,20 +595,20 @@ public class IWGameManager : CarGameManager
       vp.Water = _vim.Water;
       vp.Suppressant = _vim.Suppressant;
     }
-    var _fodata = new Dictionary<string, object>();
+    var fodata = new Dictionary<string, object>();
     List<object> active = new List<object>();
     foreach (var f in _activefires.Values)
     {
       active.Add(f.Serialize());
     }
-    _fodata.Add("fires", active);
+    fodata.Add("fires", active);
     active = new List<object>();
     foreach (var f in _exfires.Values)
     {
       active.Add(f.Serialize());
     }
-    _fodata.Add("exfires", active);
-    GameData.FodData = _fodata;
+    fodata.Add("exfires", active);
+    GameData.FodData = fodata;
     _local.Save(GameData);
     Globals.NextLevelName = "menu";
     SceneManager.LoadScene("LevelLoader");
@@ -810,10 +808,9 @@ public class IWGameManager : CarGameManager
   {
     if (cells >= 0)
     {
-      UILabel _routedistancelabel = _gmh.RouteDistance;
       // One route cell is shown as one kilometre, and cells excludes the starting cell. A negative
       // count hides the label.
-      _routedistancelabel.text = cells + "千米";
+      _gmh.RouteDistance.text = cells + "千米";
       TweenScale ts = _gmh.RouteDistance.GetComponent<TweenScale>();
       if (ts != null)
       {
@@ -1109,7 +1106,6 @@ public class IWGameManager : CarGameManager
       OverlayManager.Instance.DoCycle(() =>
       {
         UpdateWorldOrigin();
-        VehicleProperties ve = GameData.GetVehicle(_local.VehicleID);
         _gmh.BuyFuel.Show(ft.tankCapacity, ft.currentFuel, _local.FuelPrice, _local.AdValue, _local.Ads.IsRewardedVideoReady(), OnBuyFuelCallback, OnAdsFuelCallback, OnCancelFuelCallback);
       });
     }
@@ -1274,8 +1270,7 @@ public class IWGameManager : CarGameManager
 
   private void ResetVehiclePosition(Transform location)
   {
-    Component c = _vim;
-    c.transform.rotation = location.rotation;
+    _vim.transform.rotation = location.rotation;
     GameObject go = new GameObject("helpspawnpoint");
     RaycastHit hit;
     if (Physics.Raycast(location.position, Vector3.down, out hit, 10.0f, 4096))
@@ -1285,7 +1280,7 @@ public class IWGameManager : CarGameManager
       // origin, so the truck moves there.
       go.transform.Translate(0.8f * Vector3.up);
     }
-    c.transform.position = go.transform.position;
+    _vim.transform.position = go.transform.position;
     GameObject.DestroyImmediate(go);
   }
 
@@ -1463,8 +1458,7 @@ public class IWGameManager : CarGameManager
     }
     else if (_exfires.ContainsKey(f.Number))
     {
-      FireObjectData fod = _exfires[f.Number];
-      f.Initialize(fod);
+      f.Initialize(_exfires[f.Number]);
     }
   }
 

@@ -246,8 +246,7 @@ public class SSTools
 		if (dict.Contains(key))
 		{
 			// A present key with a non-string value returns null, not string.Empty.
-			string val = dict[key] as string;
-			return val;
+			return dict[key] as string;
 		}
 		return string.Empty;
 	}
@@ -309,11 +308,9 @@ public class SSTools
 	/// </summary>
 	public static string FormatTime(int secs)
 	{
-		int totalSeconds = secs;
-		
-		int hours = totalSeconds / 3600;
-		int minutes	 = (totalSeconds % 3600) / 60;
-		int seconds = totalSeconds % 60;
+		int hours = secs / 3600;
+		int minutes	 = (secs % 3600) / 60;
+		int seconds = secs % 60;
 		
 		string s = string.Empty;
 
@@ -357,9 +354,7 @@ public class SSTools
 	/// </summary>
 	public static string FormatMinutes(int secs)
 	{
-		int totalSeconds = secs;
-		
-		int minutes	 = (totalSeconds % 3600) / 60;
+		int minutes	 = (secs % 3600) / 60;
 		
 		string s = string.Empty;
 

@@ -134,7 +134,6 @@ public class ShopSheet : SSMenuSheet
         else
         {
             BuyIAP.GetComponent<UIButton>().isEnabled = true;
-            WidgetHelper wh = BuyIAP.GetComponent<WidgetHelper>();
             IAPDescription.text = p.metadata.localizedDescription;
             if (_local.IsFreeIap(p.definition.id))
             {
