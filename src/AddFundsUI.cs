@@ -34,7 +34,7 @@ public class AddFundsUI : MonoBehaviour
     public void BuyFunds() {
 		if (_done) return;
         // The pressed button's name is passed as the product ID chosen.
-        if (_onBuyCallback != null) _onBuyCallback((UIButton.current).name);
+        if (_onBuyCallback != null) _onBuyCallback(UIButton.current.name);
 		Hide();
     }
 

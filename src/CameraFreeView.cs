@@ -114,7 +114,7 @@ public class CameraFreeView : MonoBehaviour
 			_restRotationY = _defaultRotationY;
 		_restRotationX = _defaultRotationX;
 		
-		if((GameManager.Instance() as IWGameManager).IsGamepad())
+		if(GameManager.Instance().IsGamepad())
 		{
 			float aH = Input.GetAxis("Mouse X") * sensitivityH ;
 			float aV = Input.GetAxis("Mouse Y") * sensitivityV ;

@@ -47,7 +47,7 @@ public class CarGameManager : GameManager
 				spawnPoint.Translate(0.8f*Vector3.up);
 			}
 			
-			_localVehicle = GameObject.Instantiate(GameData.GetVehicle(vehicleID).Prefab, spawnPoint.position, spawnPoint.rotation) as GameObject;
+			_localVehicle = GameObject.Instantiate(GameData.GetVehicle(vehicleID).Prefab, spawnPoint.position, spawnPoint.rotation);
 			_localVehicle.SetActive(true);
 				
 			// Restores the spawn point, which is moved only for the instantiation.

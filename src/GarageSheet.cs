@@ -43,7 +43,7 @@ public class GarageSheet : SSMenuSheet {
     _spawnedid = id;
     if (p == null) return;
 
-    _activeVehicle = (GameObject)Instantiate(p.Prefab,
+    _activeVehicle = Instantiate(p.Prefab,
                                               VehicleSpawnLocation.position,
                                               VehicleSpawnLocation.rotation);
 

@@ -49,7 +49,7 @@ public class MenuGameManager : MonoBehaviour {
 
 		if (GameData == null)
 		{
-			GameData = Object.Instantiate(GameDataPrefab) as GameObject;
+			GameData = Object.Instantiate(GameDataPrefab);
 			GameData.name = "_GameData_";
 		}
 

@@ -266,7 +266,7 @@ public class UpgradeSheet : SSMenuSheet
 	protected override string GetActiveIAPItem ()
 	{
 		if (_current != null && !string.IsNullOrEmpty(_current.IAPId))
-			return _current.IAPId.ToString();
+			return _current.IAPId;
 		return base.GetActiveIAPItem ();
 	}
 

@@ -34,10 +34,6 @@ namespace UnityEngine
 			T copy = (T)Cloner.Clone(original, null, true, position, rotation);
 			return copy;
 		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Clone(original, null, true, position, rotation);
-		}
 
 		public static void Destroy(Object o) { Destroy(o, 0f); }
 		public static void Destroy(Object o, float t) { if (!IsNull(o)) Runtime.DestroyLater(o, t); }
