@@ -169,8 +169,8 @@ public class AccessorySheet : SSMenuSheet
             else if (p.Price > _local.Funds) (WH.Widgets[0] as UILabel).text = "金钱" + (p.Price - _local.Funds) + "";
             else if (p.Price < 0) {
                 if (!string.IsNullOrEmpty(p.IAPId)) {
-                    var ask = IAPManager.Instance.GetProduct(p.IAPId);
-                    (WH.Widgets[0] as UILabel).text = ask.metadata.localizedDescription;
+                    var product = IAPManager.Instance.GetProduct(p.IAPId);
+                    (WH.Widgets[0] as UILabel).text = product.metadata.localizedDescription;
                 }
                 else (WH.Widgets[0] as UILabel).text = string.Empty;
             }

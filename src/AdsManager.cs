@@ -18,7 +18,7 @@ public class AdsManager
     bool _adVisible;
     private bool _init;
 
-    IronSourceAd _is = new IronSourceAd();
+    IronSourceAd _ironSource = new IronSourceAd();
 
     public AdsManager() { }
 
@@ -35,7 +35,7 @@ public class AdsManager
         InitializeVideo("YOUR_UNITY_ADS_GAME_ID", Globals.Beta);
         Debug.Log("UnityAds: " + Advertisement.version + ", supported=" + Advertisement.isSupported + ", test mode=" + Advertisement.debugMode);
 
-        _is.Initialize(_is.GetDefaultUserId(), null);
+        _ironSource.Initialize(_ironSource.GetDefaultUserId(), null);
     }
 
     private void InitializeVideo(string gameid, bool dev)
@@ -58,7 +58,7 @@ public class AdsManager
     public bool IsRewardedVideoReady()
     {
         // IronSource
-        if (_is.IsInitialized() && _is.IsVideoReady()) return true;
+        if (_ironSource.IsInitialized() && _ironSource.IsVideoReady()) return true;
 
         // UnityAds
         return Advertisement.IsReady("rewardedVideo");
@@ -99,16 +99,16 @@ public class AdsManager
     public void ShowRewardedVideo(SSTools.Callback onCompleted)
     {
         // already showing
-        if (_is.IsVideoOpen()) return;
+        if (_ironSource.IsVideoOpen()) return;
 
-        if (_is.IsVideoReady()) // check IronSource availability
+        if (_ironSource.IsVideoReady()) // check IronSource availability
         {
             _adVisible = true;
             _onCompleted = onCompleted;
 
             // The first callback runs on a finished view and pays out through _onCompleted; the
             // second only clears the visible flag, so no reward is given.
-            _is.ShowVideo(new SSTools.CallbackArg((arg) => {
+            _ironSource.ShowVideo(new SSTools.CallbackArg((arg) => {
                 _adVisible = false;
                 if(_onCompleted != null) _onCompleted();
             }),
@@ -142,9 +142,9 @@ public class AdsManager
 
     public void OnPause(bool pauseStatus)
     {
-        if (_is.IsInitialized())
+        if (_ironSource.IsInitialized())
         {
-            _is.OnPause(pauseStatus);
+            _ironSource.OnPause(pauseStatus);
         }
     }
 

@@ -15,7 +15,7 @@ public class BuyFuelUI : MonoBehaviour
 	
 	private float		_tankCapacity;
 	private float		_currentAmount;
-	private float		_suppressantPrice = 1.012f;
+	private float		_fuelPrice = 1.012f;
 	private int			_adValue;
 	private bool		_adValuesActive;
 	
@@ -71,7 +71,7 @@ public class BuyFuelUI : MonoBehaviour
 		}
 		
 		// Adverts buy adValue / price units, capped at what still fits in the tank.
-		float buyAmt = _adValue / _suppressantPrice;
+		float buyAmt = _adValue / _fuelPrice;
 		float targetAmount = _currentAmount + buyAmt;
 		if(targetAmount > _tankCapacity)
 		{
@@ -103,12 +103,12 @@ public class BuyFuelUI : MonoBehaviour
 			_onCancelCallback();
 	}
 	
-	public void Show(float tankCapacity, float currentAmount, float suppressantPrice, int adValue, bool ads, SSTools.CallbackArg buyMoneyCallback,  SSTools.CallbackArg buyAdsCallback, SSTools.Callback cancelCallback)
+	public void Show(float tankCapacity, float currentAmount, float fuelPrice, int adValue, bool ads, SSTools.CallbackArg buyMoneyCallback,  SSTools.CallbackArg buyAdsCallback, SSTools.Callback cancelCallback)
 	{
 		_done = false;
 		_tankCapacity = tankCapacity;
 		_currentAmount = currentAmount;
-		_suppressantPrice = suppressantPrice;
+		_fuelPrice = fuelPrice;
 		_adValue = adValue;
 		_onBuyCallback = buyMoneyCallback;
 		_onAdsCallback = buyAdsCallback;
@@ -133,7 +133,7 @@ public class BuyFuelUI : MonoBehaviour
 		float currentTankAmt = currentPercentage * _tankCapacity;
 		float buyAmt = currentTankAmt - _currentAmount;
 		
-		// Snaps the slider back up, since selling water back is not allowed.
+		// Snaps the slider back up, since selling fuel back is not allowed.
 		if( currentTankAmt < _currentAmount )
 		{
 			UIProgressBar.current.value = _currentAmount / _tankCapacity;
@@ -146,7 +146,7 @@ public class BuyFuelUI : MonoBehaviour
 	private void UpdateEffectiveness(float buyamt)
 	{
 		Liters.text = System.Math.Round(buyamt, 2).ToString();
-		Price.text = "金钱" + System.Math.Round(buyamt * _suppressantPrice, 2).ToString();
+		Price.text = "金钱" + System.Math.Round(buyamt * _fuelPrice, 2).ToString();
 		// Effectiveness runs from 100% when empty to 300% when full.
 		Effectiveness.text = System.Math.Round(100 + (_currentAmount + buyamt) / _tankCapacity * 200, 2).ToString() + "%" ;	
 	}

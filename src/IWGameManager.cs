@@ -1128,7 +1128,7 @@ public class IWGameManager : CarGameManager
     _vim.CameraScript.enabled = true;
   }
 
-  void CruiseCallaback(object arg)
+  void CruiseCallback(object arg)
   {
     bool cruise = (bool)arg;
     _gmh.CruiseControl.defaultColor = (!cruise) ? Color.white : Color.blue;
@@ -1137,7 +1137,7 @@ public class IWGameManager : CarGameManager
   public void OnCruiseControl()
   {
     if (_localVehicle == null) return;
-    _vim.SetCruiseControl(CruiseCallaback);
+    _vim.SetCruiseControl(CruiseCallback);
   }
 
   public void OnHelp()
@@ -1765,10 +1765,10 @@ public class IWGameManager : CarGameManager
   {
     if (!_vim) return;
     AlarmBeacons beacons = _vim.Beacons;
-    bool beaon = !beacons.IsActive;
-    beacons.Activate(beaon);
+    bool beaconsOn = !beacons.IsActive;
+    beacons.Activate(beaconsOn);
     UIButton b = UIButton.current;
-    b.defaultColor = (!beaon) ? Color.white : SSTools.darkgreen;
+    b.defaultColor = (!beaconsOn) ? Color.white : SSTools.darkgreen;
   }
   
   public void OnParkingBrake()

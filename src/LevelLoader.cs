@@ -8,7 +8,7 @@ public class LevelLoader : MonoBehaviour
 	public GameObject FntCache;
     public Light LoadingLight;
 
-    private AsyncOperation _an;
+    private AsyncOperation _loadOperation;
 	private LocalPlayer    _local;
 	private float          _loadStart;
 
@@ -35,7 +35,7 @@ public class LevelLoader : MonoBehaviour
 
         // _loadStart is set in Awake, so this branch only runs if that delay was cleared to zero.
         if (_loadStart == 0) {
-			_an = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(Globals.NextLevelName);
+			_loadOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(Globals.NextLevelName);
             Globals.NextLevelName = null;
         }
         // Throws if HintTexts is empty, since Range(0, 0) returns 0.
@@ -43,15 +43,15 @@ public class LevelLoader : MonoBehaviour
     }
 
     void Update() {
-        if (_an != null) {
-            ProgressLabel.text =  "加载... " + Mathf.RoundToInt(_an.progress*100.0f).ToString() + "%";
-            if (LoadingLight) LoadingLight.intensity = _an.progress;
+        if (_loadOperation != null) {
+            ProgressLabel.text =  "加载... " + Mathf.RoundToInt(_loadOperation.progress*100.0f).ToString() + "%";
+            if (LoadingLight) LoadingLight.intensity = _loadOperation.progress;
         }
         else ProgressLabel.text = "加载... 0%";
 
         // Fires once: _loadStart is reset to 0, so the later check fails on following frames.
         if (_loadStart > 0 && _loadStart < Time.time) {
-            _an = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(Globals.NextLevelName);
+            _loadOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(Globals.NextLevelName);
             Globals.NextLevelName = null;
             _loadStart = 0;
         }

@@ -78,7 +78,7 @@ public class MenuGameManager : MonoBehaviour {
 	// Use this for initialization
 	void Start () 
 	{
-		bool definedPass = false;
+		bool firstPass = false;
 		bool failedLoad = false;
 
 		_local = LocalPlayer.Instance();
@@ -109,7 +109,7 @@ public class MenuGameManager : MonoBehaviour {
 				failedLoad = true;
 			}
 
-			definedPass= true;
+			firstPass= true;
 
 			_local.SaveGameLoaded = true;
 		}
@@ -128,16 +128,16 @@ public class MenuGameManager : MonoBehaviour {
 
         GarageSheet.SpawnVehicle(_local.VehicleID);
 
-		if (!definedPass && _local.IsAds())
+		if (!firstPass && _local.IsAds())
 		{
 			if (_local.Ads.IsVideoReady()) {
 				_local.Ads.ShowVideo (null);
 			}
 		}
 
-		if (!definedPass)
+		if (!firstPass)
 		{
-			_syncStatsTimer = vp_Timer.In (1f, SyncronizeStats, 1, 0f);
+			_syncStatsTimer = vp_Timer.In (1f, SynchronizeStats, 1, 0f);
 		}
 
 		if (failedLoad)
@@ -368,7 +368,7 @@ public class MenuGameManager : MonoBehaviour {
 		}
 	}
 
-	void SyncronizeStats()
+	void SynchronizeStats()
 	{
 		Profile pro = _local.ActiveProfile;
 		if (string.IsNullOrEmpty(pro.UniqueId))
@@ -404,7 +404,7 @@ public class MenuGameManager : MonoBehaviour {
 			pro.RemoveStats(s);
 			_local.ServerSaved = true;
 			_local.Save(_data);
-			_syncStatsTimer = vp_Timer.In (1f, SyncronizeStats, 1, 0f);
+			_syncStatsTimer = vp_Timer.In (1f, SynchronizeStats, 1, 0f);
 		}
 		else if (r.Error == "errSerial" || r.Error == "errNoVehicle")
 		{
