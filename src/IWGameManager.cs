@@ -383,8 +383,6 @@ public class IWGameManager : CarGameManager
     object[] oa = arg as object[];
     IWDestination dest = oa[0] as IWDestination;
     IWManager.IWRouteData route = oa[1] as IWManager.IWRouteData;
-    int routeidx = (int)oa[2];
-    int pathidx = (int)oa[3];
     IWFuelStation station = dest.Asset as IWFuelStation;
     if (station != null)
     {
@@ -670,8 +668,6 @@ public class IWGameManager : CarGameManager
   {
     base.SpawnLocalVehicle(vehicleID);
     IWPlayer player = NGUITools.AddMissingComponent<IWPlayer>(_localVehicle);
-    Drivetrain drvtrn = _localVehicle.GetComponent<Drivetrain>();
-    Axles prefax = _localVehicle.GetComponent<Axles>();
     _vim = _localVehicle.GetComponent<VehicleInputManager>();
     GameMenuHelper.Instance.CameraName.text = string.Format("{0}", _local.DriveCam + 1);
     PlayerInput pinput = PlayerInput[(int)_local.InputMode];

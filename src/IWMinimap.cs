@@ -206,7 +206,7 @@ public class IWMinimap : MonoBehaviour
 				// A cell spans 108 world units and Size minimap pixels. World z moves the map
 				// along x, and world -x moves it along y.
 				Vector3 pos = player.Transf.position - _shift;
-				Vector3 shift = new Vector3(pos.z * Size / 108, -pos.x * Size / 108);
+				Vector3 shift = new Vector3(pos.z * Size / IWCell.Size, -pos.x * Size / IWCell.Size);
 
 				foreach (IWMinimapCellData cd in _minimapCells)
 				{
