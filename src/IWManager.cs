@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// The open world: the map of cells read from the world map file, the cells loaded around the
 /// player (the world origin kept on the player's cell), the destinations, and the routes to them
 /// over the cells' roads. Events: OnCellChanged [cell, waypoint], OnPathUpdated route,
-/// OnNextTarget [destination, route], OnTargetReached [destination, route, route index, path index].
+/// OnNextTarget [destination, route], OnTargetReached [destination, route].
 /// </summary>
 public class IWManager : MonoBehaviour
 {
@@ -260,7 +260,7 @@ public class IWManager : MonoBehaviour
 			IWRouteData reached = _route;
 			_route = null;
 			cell.HideDirectionArrow();
-			if (OnTargetReached != null) OnTargetReached(new object[] { reached.target, reached, 0, i });
+			if (OnTargetReached != null) OnTargetReached(new object[] { reached.target, reached });
 		}
 	}
 
